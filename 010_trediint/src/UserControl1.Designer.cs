@@ -1,0 +1,28 @@
+namespace trediint
+{
+    public class UserControl1 : System.Windows.Forms.UserControl
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        public UserControl1()
+        {
+            InitializeComponent();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(800, 450);
+        }
+    }
+}
