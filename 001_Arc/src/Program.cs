@@ -19,7 +19,7 @@ namespace Arc
         {
             // Console commands are allowed when the file or the tag is absent.
             bool paramtmp = true;
-            if (File.Exists("Arc.param"))
+            if (File.Exists("arc.param"))
             {
                 /* lettura parametro allowconsolecommand */
                 StreamReader streamparamuser = new StreamReader("arc.param");
