@@ -122,6 +122,8 @@ namespace filter {
             // Palette returns a copy, so the edited palette only takes effect once it is assigned
             // back.
             destination.Palette = palette;
+            // A new bitmap has no resolution under Mono's libgdiplus, and to24bit copies it.
+            destination.SetResolution(source.HorizontalResolution, source.VerticalResolution);
 
 
             BitmapData dstData = destination.LockBits(new Rectangle(0, 0,
@@ -386,6 +388,7 @@ namespace filter {
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
             BitmapData bmpData = bm.LockBits(rect, ImageLockMode.ReadWrite, bm.PixelFormat);
             Bitmap result = new Bitmap(bm.Width,bm.Height,bm.PixelFormat);
+            result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
             BitmapData resultBmpData = result.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, bm.PixelFormat);
             switch (filetername) {
                 case "dilatation":
@@ -1128,6 +1131,7 @@ namespace filter {
             byte[] values = new byte[(bmpData.Stride * bmpData.Height)];
             System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, values, 0, bmpData.Stride * bmpData.Height);
             Bitmap result = new Bitmap(bm.Width, bm.Height, bmpData.PixelFormat);
+            result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
             byte[] valuesResult = new byte[0];
             BitmapData bmpData1 = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, result.PixelFormat);
             smoothMedian(bmpData, bmpData1, rect, labeblMessage);
