@@ -79,7 +79,7 @@ namespace ocl_sup
             List<PointF> lpretu = new List<PointF>();
             for (int i = 0; i < lp.Count; i++)
             {
-                lpretu.Add(new PointF(ondulazionesize[i], ondulazionesize[i + 1]));
+                lpretu.Add(new PointF(ondulazionesize[2 * i], ondulazionesize[2 * i + 1]));
             }
             return lpretu;
         }
