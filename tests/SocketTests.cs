@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using toSocketWin32;
+using Xunit;
+
+public class SocketTests : IDisposable
+{
+    const int Port = 15123;
+    readonly Process server;
+
+    public SocketTests()
+    {
+        server = Helpers.Mono(Helpers.BinDir, "ImageServer.exe", "127.0.0.1", Port.ToString());
+        server.StandardOutput.ReadLine();
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+        server.WaitForExit();
+    }
+
+    static clientTOWinsock32 Connected()
+    {
+        var c = new clientTOWinsock32("127.0.0.1", Port);
+        Assert.True(c.testConnection());
+        return c;
+    }
+
+    [Fact]
+    public void TestConnectionIsFalseWithNothingListening()
+    {
+        Assert.False(new clientTOWinsock32("127.0.0.1", Port + 1).testConnection());
+        Connected().close();
+    }
+
+    [Fact]
+    public void SendAndWaitAnswerReturnsTheAnswerComputedFromThePayload()
+    {
+        byte[] answer = Connected().sendAndWaitAnswer(new byte[] { 1, 2, 3 }, 5);
+        Assert.Equal(new byte[] { 3, 2, 1, 3, 2 }, answer);
+    }
+
+    [Fact]
+    public void BarrellAndFourImageExchangesComplete()
+    {
+        var c = Connected();
+        c.sendDAtiBarrell(new byte[] { 9, 8, 7 });
+        var records = c.sendDAti4("topic", "/tmp", new[] { new byte[] { 1, 2 }, new byte[] { 3 } }, new[] { new byte[] { 10, 20, 30 } });
+        // two records of seven ints after the count, read overlapping from word 1
+        Assert.Equal(8, records.Count);
+        Assert.Equal(new[] { 0, 0, 2, 3, 3, 60, 63 }, records[0]);
+        Assert.Equal(new[] { 1, 0, 1, 3, 3, 60, 63 }, records[7]);
+        Assert.Equal(new[] { 0, 2, 3, 3, 60, 63, 1 }, records[1]);
+
+        Assert.Empty(c.sendDAti4("topic", "/tmp", new byte[0][], new[] { new byte[] { 1 } }));
+        c.close();
+    }
+}
