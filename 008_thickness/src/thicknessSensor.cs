@@ -99,8 +99,8 @@ namespace thickness
             StreamReader sr = new StreamReader(fileParam);
             string texto = sr.ReadToEnd();
             sr.Close();
-            // Splits on CRLF, which StreamWriter.WriteLine writes by default on Windows.
-            string[] filas = texto.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            // Splits on CRLF, which StreamWriter.WriteLine writes on Windows, and on the LF it writes elsewhere.
+            string[] filas = texto.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string filaActual in filas)
             {
                 
