@@ -325,7 +325,7 @@ namespace nvdbcon
             //1) creazione file di parametri per PXCadSpools.exe
             idsession = Guid.NewGuid().ToString();
             string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = System.IO.Path.GetDirectoryName(path);
             _pathParampx = path + "\\dxfSpoolParam";
             if (!System.IO.Directory.Exists(_pathParampx))
             {
@@ -382,10 +382,11 @@ namespace nvdbcon
             Process p = new Process();
             p.StartInfo = new ProcessStartInfo(_exePAth);
             string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            p.StartInfo.Arguments = path.Substring(0, path.LastIndexOf("\\")) + "\\" + _model;
+            p.StartInfo.Arguments = System.IO.Path.GetDirectoryName(path) + "\\" + _model;
             // Only this assignment reaches the exporter: the argument is the path of the job file
             // written by creafileParametriPX, which must therefore run first.
-            p.StartInfo.Arguments = _pathParampx;
+            // Quoted, so that the backslashes of the path reach the exporter as they are.
+            p.StartInfo.Arguments = "\"" + _pathParampx + "\"";
 
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -408,7 +409,8 @@ namespace nvdbcon
             // The process name used for polling is the file name of _exePAth without its path and
             // without ".exe"; a different-case extension is not stripped and would never match, so
             // the wait would end at once.
-            string exename = _exePAth.Substring(_exePAth.LastIndexOf("\\") + 1);
+            string exename = System.IO.Path.GetFileName(_exePAth);
+            exename = exename.Substring(exename.LastIndexOf("\\") + 1);
             exename = exename.Replace(".exe", "");
             //aspetto la chiusura del processo id
             while (checkIfRun(id, exename))
