@@ -454,9 +454,16 @@ namespace nvdbcon
             var ps = Process.GetProcesses();
             foreach (var p in ps)
             {
-                if (p.Id == pid && p.ProcessName.Equals(processName))
+                // Mono reads the name only when asked, and throws if the process ended meanwhile.
+                try
                 {
-                    return true;
+                    if (p.Id == pid && p.ProcessName.Equals(processName))
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
 
