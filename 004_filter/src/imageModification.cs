@@ -32,15 +32,14 @@ namespace kmInt {
 
             int nk = Math.Max(1, Math.Min(n, (int)k));
             double[][] centri = new double[nk][];
+            // distanza holds each pixel's distance from the nearest centroid chosen so far
             double[] distanza = new double[n];
+            for (int i = 0; i < n; i++) distanza[i] = double.MaxValue;
             centri[0] = (double[])colori[0].Clone();
             for (int c = 1; c < nk; c++) {
                 int lontano = 0;
                 for (int i = 0; i < n; i++) {
-                    distanza[i] = double.MaxValue;
-                    for (int j = 0; j < c; j++) {
-                        distanza[i] = Math.Min(distanza[i], dist2(colori[i], centri[j]));
-                    }
+                    distanza[i] = Math.Min(distanza[i], dist2(colori[i], centri[c - 1]));
                     if (distanza[i] > distanza[lontano]) lontano = i;
                 }
                 centri[c] = (double[])colori[lontano].Clone();
@@ -52,8 +51,10 @@ namespace kmInt {
             do {
                 for (int i = 0; i < n; i++) {
                     int best = 0;
+                    double bestDist = dist2(colori[i], centri[0]);
                     for (int c = 1; c < nk; c++) {
-                        if (dist2(colori[i], centri[c]) < dist2(colori[i], centri[best])) best = c;
+                        double d = dist2(colori[i], centri[c]);
+                        if (d < bestDist) { best = c; bestDist = d; }
                     }
                     gruppo[i] = best;
                 }
