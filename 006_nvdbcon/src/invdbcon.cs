@@ -457,7 +457,9 @@ namespace nvdbcon
                 // Mono reads the name only when asked, and throws if the process ended meanwhile.
                 try
                 {
-                    if (p.Id == pid && p.ProcessName.Equals(processName))
+                    // Under Mono a process just started is listed under the runtime's name
+                    // (/usr/bin/mono-sgen) until its own program is loaded.
+                    if (p.Id == pid && (p.ProcessName.Equals(processName) || System.IO.Path.GetFileName(p.ProcessName).StartsWith("mono")))
                     {
                         return true;
                     }
