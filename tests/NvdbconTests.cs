@@ -78,14 +78,15 @@ public class NvdbconTests : IDisposable
         });
         Assert.Equal(("ARCO", "Bambino", "T"), (db.ModSelect, db.Nomeset, db.ElencoTaglie));
 
-        // a double click confirms the model only
+        // a double click (its first click shows the model) confirms what the dialog shows
         r = Drive(db, "B*", f =>
         {
             f.listMods.SelectedIndex = 0;
+            Raise(f.listMods, "OnClick");
             Raise(f.listMods, "OnDoubleClick");
         });
         Assert.Equal(DialogResult.OK, r);
-        Assert.Equal(("BETA", "Bambino", "T"), (db.ModSelect, db.Nomeset, db.ElencoTaglie));
+        Assert.Equal(("BETA", "Adulto", "T"), (db.ModSelect, db.Nomeset, db.ElencoTaglie));
     }
 
     [Fact]

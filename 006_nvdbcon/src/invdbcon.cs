@@ -236,17 +236,12 @@ namespace nvdbcon
         }
 
         /// <summary>
-        /// A double click confirms only the model: set name and size list keep the values from
-        /// before.
+        /// A double click confirms what the dialog shows, as the Apri button does: its first click
+        /// has already shown the model's set and sizes.
         /// </summary>
         private void listMods_DoubleClick(object sender, EventArgs e)
         {
-            if (_omf.listMods.SelectedIndex != -1)
-            {
-                _modSelect = _omf.listMods.SelectedItem.ToString();
-                _omf.DialogResult = DialogResult.OK;
-                _omf.Close();
-            }
+            button1_Click(sender, e);
         }
 
         private void txtFilter_TextChanged(object sender, EventArgs e)
@@ -457,9 +452,10 @@ namespace nvdbcon
                 // Mono reads the name only when asked, and throws if the process ended meanwhile.
                 try
                 {
-                    // Under Mono a process just started is listed under the runtime's name
-                    // (/usr/bin/mono-sgen) until its own program is loaded.
-                    if (p.Id == pid && (p.ProcessName.Equals(processName) || System.IO.Path.GetFileName(p.ProcessName).StartsWith("mono")))
+                    // Under Mono the name of a process just started is at times its full path, and at
+                    // times the runtime's name (/usr/bin/mono-sgen) until its own program is loaded:
+                    // only its file name is compared.
+                    if (p.Id == pid && (System.IO.Path.GetFileName(p.ProcessName).Equals(processName) || System.IO.Path.GetFileName(p.ProcessName).StartsWith("mono")))
                     {
                         return true;
                     }
