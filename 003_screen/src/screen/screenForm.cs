@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace screen
 {
     /// <summary>
-    /// Borderless, top-most window that pbMain fills. Desk is the area changed by zoom and the move
-    /// methods.
+    /// Borderless, top-most window that pbMain fills with the background colour. pbMain draws Image
+    /// into Desk, the area that zoom and the move methods change and redraw.
     /// </summary>
     public class screenForm : Form
     {
@@ -38,6 +38,7 @@ namespace screen
             _scala = scala;
             _angolovisual = angolovisual;
             _image = image;
+            BackColor = pbMain.BackColor = _BackgroundColor;
         }
         public Color BackgroundColor { get => _BackgroundColor; set => _BackgroundColor = value; }
         public RectangleF Desk { get => _desk; set => _desk = value; }
@@ -70,6 +71,7 @@ namespace screen
                 );
             // The old size is used so the centre stays where it was.
             _desk.Location = new PointF(vecchiopuntomin.X + ((vecchiasize.Width - _desk.Width) / 2), vecchiopuntomin.Y + ((vecchiasize.Height - _desk.Height) / 2));
+            pbMain.Invalidate();
 
         }
         /// <summary>
@@ -78,10 +80,12 @@ namespace screen
         public void moveLR(int v)
         {
             _desk.X = _desk.X + v;
+            pbMain.Invalidate();
         }
         public void moveUD(int v)
         {
             _desk.Y = _desk.Y + v;
+            pbMain.Invalidate();
         }
         private void screenForm_DoubleClick(object sender, EventArgs e)
         {
@@ -109,6 +113,12 @@ namespace screen
         {
 
         }
+
+        private void pbMain_Paint(object sender, PaintEventArgs e)
+        {
+            if (_image != null)
+                e.Graphics.DrawImage(_image, _desk);
+        }
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -135,6 +145,7 @@ namespace screen
             this.pbMain.TabStop = false;
             this.pbMain.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pbMain_MouseDown);
             this.pbMain.MouseMove += new System.Windows.Forms.MouseEventHandler(this.pbMain_MouseMove);
+            this.pbMain.Paint += new System.Windows.Forms.PaintEventHandler(this.pbMain_Paint);
             
             // screenForm
             // 
