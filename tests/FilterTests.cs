@@ -16,8 +16,7 @@ public class FilterTests
                 bm.SetPixel(x, y, x < 10 ? Color.FromArgb(40, 50, 60) : Color.FromArgb(200, 190, 180));
         bm.SetPixel(4, 4, Color.White);
         bm.SetPixel(15, 5, Color.Black);
-        // an image read from a file carries its resolution; a new one in memory has none here
-        bm.SetResolution(96, 96);
+        // made in memory: no resolution under libgdiplus, as a frame a program builds itself
         return bm;
     }
 
@@ -32,7 +31,6 @@ public class FilterTests
         for (int i = 0; i < bytes.Length; i++) bytes[i] = value;
         Marshal.Copy(bytes, 0, d.Scan0, bytes.Length);
         bm.UnlockBits(d);
-        bm.SetResolution(96, 96);
         return bm;
     }
 
@@ -110,6 +108,17 @@ public class FilterTests
         byte[] b = Bytes8(g);
         Assert.Equal(72, b[0]);
         Assert.Equal(172, b[b.Length - (b.Length / 3) + 4]);
+
+        // packed 1-bit pixels have no byte of their own: left as they are (4 wide, within a row's
+        // 4 bytes, so a step that took a byte a pixel changes them without writing past the rows)
+        var packed = new Bitmap(4, 4, PixelFormat.Format1bppIndexed);
+        byte[] before = Bytes8(packed);
+        before[0] = 0x5A;
+        var pd = packed.LockBits(new Rectangle(0, 0, 4, 4), ImageLockMode.WriteOnly, packed.PixelFormat);
+        Marshal.Copy(before, 0, pd.Scan0, before.Length);
+        packed.UnlockBits(pd);
+        Assert.Same(packed, filterlab.Contrasto(packed, 2));
+        Assert.Equal(before, Bytes8(packed));
     }
 
     [Fact]
@@ -133,7 +142,6 @@ public class FilterTests
         Assert.Equal(Color.White.ToArgb(), flat.GetPixel(3, 3).ToArgb());
 
         var g = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
-        g.SetResolution(96, 96);
         g.SetPixel(0, 0, Color.FromArgb(64, 64, 64));
         Assert.Equal(128, gammaCorrection.gammaProcess(g, 2).GetPixel(0, 0).R);
     }

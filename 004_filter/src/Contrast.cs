@@ -4,7 +4,8 @@ using System.Drawing.Imaging;
 namespace filter {
     /// <summary>
     /// Contrast through a 256-entry lookup table: each value is pushed away from mid-grey 128 by
-    /// the factor. Works on 8bpp indexed, 24bpp and 32bpp data; alpha is left alone.
+    /// the factor. Works on 8bpp indexed, 24bpp and 32bpp data; alpha is left alone, and 1bpp and
+    /// 4bpp data is left unchanged.
     /// </summary>
     public static class Contrast {
         private static byte[] createTable(double fattore) {
@@ -16,8 +17,12 @@ namespace filter {
         }
 
         public static unsafe void ProcessFilter(BitmapData imageData, double fattore) {
+            int bits = System.Drawing.Image.GetPixelFormatSize(imageData.PixelFormat);
+            // packed pixels (1 or 4 bits) are palette indices with no byte of their own: unchanged
+            if (bits < 8)
+                return;
             byte[] table = createTable(fattore);
-            int pixelSize = Math.Max(1, System.Drawing.Image.GetPixelFormatSize(imageData.PixelFormat) / 8);
+            int pixelSize = bits / 8;
             // colour bytes per pixel: the fourth byte of a 32bpp pixel is alpha
             int colorBytes = Math.Min(3, pixelSize);
             for (int y = 0; y < imageData.Height; y++) {

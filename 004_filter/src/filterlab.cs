@@ -33,8 +33,9 @@ namespace filter {
             Bitmap result = new Bitmap(b.Width, b.Height, PixelFormat.Format32bppArgb);
             // DrawImage at a Point draws at the image's physical size, so the copy takes the
             // source resolution. With differing DPI the drawing would be scaled: a 300 dpi source
-            // on a 96 dpi target would shrink to about a third.
-            result.SetResolution(b.HorizontalResolution, b.VerticalResolution);
+            // on a 96 dpi target would shrink to about a third. A bitmap made in memory has none
+            // under Mono's libgdiplus (0, which SetResolution refuses), and the copy keeps its own.
+            if (b.HorizontalResolution > 0 && b.VerticalResolution > 0) result.SetResolution(b.HorizontalResolution, b.VerticalResolution);
             Graphics g = Graphics.FromImage(result);
             g.DrawImage(b, new Point(0, 0));
             g.Dispose();
@@ -47,8 +48,8 @@ namespace filter {
         /// </summary>
         public static Bitmap to24bit(Bitmap b) {
             Bitmap result = new Bitmap(b.Width, b.Height, PixelFormat.Format24bppRgb);
-            // The resolution is copied for the same reason as in to32bit.
-            result.SetResolution(b.HorizontalResolution, b.VerticalResolution);
+            // The resolution is copied, when the source has one, for the same reason as in to32bit.
+            if (b.HorizontalResolution > 0 && b.VerticalResolution > 0) result.SetResolution(b.HorizontalResolution, b.VerticalResolution);
             Graphics g = Graphics.FromImage(result);
             g.DrawImage(b, new Point(0, 0));
             g.Dispose();
@@ -123,7 +124,7 @@ namespace filter {
             // back.
             destination.Palette = palette;
             // A new bitmap has no resolution under Mono's libgdiplus, and to24bit copies it.
-            destination.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+            if (source.HorizontalResolution > 0 && source.VerticalResolution > 0) destination.SetResolution(source.HorizontalResolution, source.VerticalResolution);
 
 
             BitmapData dstData = destination.LockBits(new Rectangle(0, 0,
@@ -388,7 +389,7 @@ namespace filter {
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
             BitmapData bmpData = bm.LockBits(rect, ImageLockMode.ReadWrite, bm.PixelFormat);
             Bitmap result = new Bitmap(bm.Width,bm.Height,bm.PixelFormat);
-            result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
+            if (bm.HorizontalResolution > 0 && bm.VerticalResolution > 0) result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
             BitmapData resultBmpData = result.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, bm.PixelFormat);
             switch (filetername) {
                 case "dilatation":
@@ -1131,7 +1132,7 @@ namespace filter {
             byte[] values = new byte[(bmpData.Stride * bmpData.Height)];
             System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, values, 0, bmpData.Stride * bmpData.Height);
             Bitmap result = new Bitmap(bm.Width, bm.Height, bmpData.PixelFormat);
-            result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
+            if (bm.HorizontalResolution > 0 && bm.VerticalResolution > 0) result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
             byte[] valuesResult = new byte[0];
             BitmapData bmpData1 = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, result.PixelFormat);
             smoothMedian(bmpData, bmpData1, rect, labeblMessage);
