@@ -76,10 +76,17 @@ public class TrediTests
     public void SubdivideBlocksAndDecimalCommaFollowTheirRules()
     {
         var c = new Poligono();
-        c.load("img=x.png\nzero=0;0\ncontorno=7;1\n0;0\n20;0\n20;20\n0;20\ncontorno=8;0\n1;1\n2;1\n2;2\n", false, Nfi);
+        // an L whose inner sides lie on the cell lines covers three cells
+        c.load("img=x.png\nzero=0;0\ncontorno=7;1\n0;0\n20;0\n20;10\n10;10\n10;20\n0;20\ncontorno=8;0\n1;1\n2;1\n2;2\n", false, Nfi);
         List<Contorno> parti = c.cntr[0].subdivide(10, 10, Contorno.tipocontorno.uniondl);
-        Assert.Equal(4, parti.Count);
-        Assert.All(parti, parte => Assert.Equal(100, Area(parte)));
+        Assert.Equal(3, parti.Count);
+        // each a square of four different points
+        Assert.All(parti, parte =>
+        {
+            Assert.Equal(100, Area(parte));
+            Assert.Equal(4, parte.vertici.Select(v => v.p).Distinct().Count());
+            Assert.Equal(4, parte.vertici.Length);
+        });
         Assert.Equal(new[] { 7, 8 }, c.getListIdBlock());
         Assert.Equal(0, c.getMainContornoIdByBlock(7));
         Assert.Equal(-1, c.getMainContornoIdByBlock(8));

@@ -63,14 +63,30 @@ namespace piece
                     poli = taglia(poli, 0, (cx + 1) * w, -1);
                     poli = taglia(poli, 1, cy * h, 1);
                     poli = taglia(poli, 1, (cy + 1) * h, -1);
-                    if (poli.Count < 3)
+                    // A point on a cut line comes both as a vertex and as a crossing: after
+                    // rounding, a point equal to the one before it (the last: to the first) is
+                    // dropped, and a part with no area, only lines along cell sides, is not kept.
+                    List<punto> punti = new List<punto>();
+                    foreach (double[] q in poli)
+                    {
+                        punto r = new punto((float)Math.Round(q[0], 3), (float)Math.Round(q[1], 3));
+                        if (punti.Count == 0 || punti[punti.Count - 1].p != r.p)
+                            punti.Add(r);
+                    }
+                    if (punti.Count > 1 && punti[0].p == punti[punti.Count - 1].p)
+                        punti.RemoveAt(punti.Count - 1);
+                    double area = 0;
+                    for (int i = 0; i < punti.Count; i++)
+                    {
+                        punto b = punti[(i + 1) % punti.Count];
+                        area += (double)punti[i].X * b.Y - (double)b.X * punti[i].Y;
+                    }
+                    if (punti.Count < 3 || area == 0)
                         continue;
                     Contorno parte = new Contorno();
                     parte.Tipopoligono = tipo;
                     parte.idblock = idblock;
-                    parte.vertici = new punto[poli.Count];
-                    for (int i = 0; i < poli.Count; i++)
-                        parte.vertici[i] = new punto((float)Math.Round(poli[i][0], 3), (float)Math.Round(poli[i][1], 3));
+                    parte.vertici = punti.ToArray();
                     parti.Add(parte);
                 }
             }
