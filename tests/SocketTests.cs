@@ -36,10 +36,12 @@ public class SocketTests : IDisposable
     }
 
     [Fact]
-    public void SendAndWaitAnswerReturnsTheAnswerComputedFromThePayload()
+    public void SendAndWaitAnswerReturnsTheWholeAnswerComputedFromThePayload()
     {
-        byte[] answer = Connected().sendAndWaitAnswer(new byte[] { 1, 2, 3 }, 5);
-        Assert.Equal(new byte[] { 3, 2, 1, 3, 2 }, answer);
+        // an answer this large arrives in more than one read
+        byte[] payload = Enumerable.Range(0, 251).Select(i => (byte)i).ToArray();
+        byte[] answer = Connected().sendAndWaitAnswer(payload, 131072);
+        Assert.Equal(Enumerable.Range(0, 131072).Select(k => (byte)(250 - k % 251)).ToArray(), answer);
     }
 
     [Fact]

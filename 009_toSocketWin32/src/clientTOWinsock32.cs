@@ -123,7 +123,8 @@ namespace toSocketWin32
 
         /// <summary>
         /// Sends the request length, the expected answer size and the payload, each acknowledged,
-        /// then reads into bRes until the server closes the connection.
+        /// then reads each part of the answer into bRes after the one before, until the server
+        /// closes the connection.
         /// </summary>
         public byte[] sendAndWaitAnswer(byte[] sendBuffer,int bufferSizeAnswer)
         {
@@ -138,11 +139,13 @@ namespace toSocketWin32
             serverSocket.Send(sendBuffer);
             riceviConfermaRicezione();
 
+            int offset = 0;
             while (true)
             {
-                int l = serverSocket.Receive(bRes);
+                int l = serverSocket.Receive(bRes, offset, bRes.Length - offset, SocketFlags.None);
                 if(l == 0)
                     break;
+                offset += l;
             }
             return bRes;
         }
