@@ -50,11 +50,8 @@ public class SocketTests : IDisposable
         var c = Connected();
         c.sendDAtiBarrell(new byte[] { 9, 8, 7 });
         var records = c.sendDAti4("topic", "/tmp", new[] { new byte[] { 1, 2 }, new byte[] { 3 } }, new[] { new byte[] { 10, 20, 30 } });
-        // two records of seven ints after the count, read overlapping from word 1
-        Assert.Equal(8, records.Count);
-        Assert.Equal(new[] { 0, 0, 2, 3, 3, 60, 63 }, records[0]);
-        Assert.Equal(new[] { 1, 0, 1, 3, 3, 60, 63 }, records[7]);
-        Assert.Equal(new[] { 0, 2, 3, 3, 60, 63, 1 }, records[1]);
+        // the server's two records of seven ints after the count
+        Assert.Equal(new[] { new[] { 0, 0, 2, 3, 3, 60, 63 }, new[] { 1, 0, 1, 3, 3, 60, 63 } }, records);
 
         Assert.Empty(c.sendDAti4("topic", "/tmp", new byte[0][], new[] { new byte[] { 1 } }));
         c.close();

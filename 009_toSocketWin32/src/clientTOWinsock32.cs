@@ -232,13 +232,13 @@ namespace toSocketWin32
 
         /// <summary>
         /// lenght is the number of 4-byte words. Records of seven ints start at byte 4 and advance
-        /// one word at a time, so they overlap; with 12 words, i runs 1..5 and gives 5 records.
+        /// a whole record at a time; with 15 words, i is 1 and 8 and gives 2 records.
         /// </summary>
         private List<int[]> convertiRisultati(byte[] res,int lenght)
         {
             List<int[]> iRes = new List<int[]>();
             int mTop = toInt(res, 1, 4);
-            for (int i = 1; i <= (lenght - 7); i++)
+            for (int i = 1; i <= (lenght - 7); i += 7)
             {
                 int ik = i*4;
                 int[] rW = new int[]
