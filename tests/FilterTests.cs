@@ -82,6 +82,15 @@ public class FilterTests
         Color dark = r.GetPixel(0, 0);
         Assert.Equal(Color.FromArgb(40 * 99 / 100, 50 * 99 / 100, 60 * 99 / 100).ToArgb(), dark.ToArgb(), new ArgbNear());
         Assert.Equal(dark.ToArgb(), r.GetPixel(15, 5).ToArgb());
+
+        // the README's sequence gives the same colours on a 32bpp ARGB image: smooth keeps alpha
+        var steps = new List<string> { "smooth|1", "contrast|1.5", "cluster|3|0.05" };
+        Bitmap rgb = filterlab.applicasquenzaFiltri(TwoAreas(), steps, ref cluster);
+        Bitmap argb = filterlab.applicasquenzaFiltri(filterlab.to32bit(TwoAreas()), steps, ref cluster);
+        Assert.NotEqual(Color.Black.ToArgb(), argb.GetPixel(19, 9).ToArgb());
+        for (int x = 0; x < 20; x++)
+            for (int y = 0; y < 10; y++)
+                Assert.Equal(rgb.GetPixel(x, y).ToArgb(), argb.GetPixel(x, y).ToArgb());
     }
 
     class ArgbNear : IEqualityComparer<int>

@@ -980,7 +980,7 @@ namespace filter {
             // the higher of the two middle values.
             int rectSize = 3;
             // Bytes per pixel: 1 for 8bpp, 3 for 24bpp, 4 for 32bpp. The colour branch sorts only
-            // the first three bytes and never writes a fourth.
+            // the first three bytes; a 32bpp pixel keeps its own fourth byte from the source.
             int pixelSize = Image.GetPixelFormatSize(source.PixelFormat) / 8;
 
             int startX = rect.Left;
@@ -1115,6 +1115,7 @@ namespace filter {
                         dst[2] = rr[j];
                         dst[1] = rg[j];
                         dst[0] = rb[j];
+                        if (pixelSize == 4) dst[3] = src[3];
                     }
                     src += isLine;
                     dst += idLine;
