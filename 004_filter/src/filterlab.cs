@@ -26,6 +26,11 @@ namespace filter {
             bm.UnlockBits(bmpData);
             return bm;
         }
+        // A bitmap made in memory has no resolution under Mono's libgdiplus (0, which
+        // SetResolution refuses): then the copy keeps its own.
+        private static void copiaRisoluzione(Bitmap source, Bitmap copy) {
+            if (source.HorizontalResolution > 0 && source.VerticalResolution > 0) copy.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+        }
         /// <summary>
         /// Returns a new 32bpp ARGB copy; the source is neither modified nor disposed.
         /// </summary>
@@ -33,9 +38,8 @@ namespace filter {
             Bitmap result = new Bitmap(b.Width, b.Height, PixelFormat.Format32bppArgb);
             // DrawImage at a Point draws at the image's physical size, so the copy takes the
             // source resolution. With differing DPI the drawing would be scaled: a 300 dpi source
-            // on a 96 dpi target would shrink to about a third. A bitmap made in memory has none
-            // under Mono's libgdiplus (0, which SetResolution refuses), and the copy keeps its own.
-            if (b.HorizontalResolution > 0 && b.VerticalResolution > 0) result.SetResolution(b.HorizontalResolution, b.VerticalResolution);
+            // on a 96 dpi target would shrink to about a third.
+            copiaRisoluzione(b, result);
             Graphics g = Graphics.FromImage(result);
             g.DrawImage(b, new Point(0, 0));
             g.Dispose();
@@ -48,8 +52,8 @@ namespace filter {
         /// </summary>
         public static Bitmap to24bit(Bitmap b) {
             Bitmap result = new Bitmap(b.Width, b.Height, PixelFormat.Format24bppRgb);
-            // The resolution is copied, when the source has one, for the same reason as in to32bit.
-            if (b.HorizontalResolution > 0 && b.VerticalResolution > 0) result.SetResolution(b.HorizontalResolution, b.VerticalResolution);
+            // The resolution is copied for the same reason as in to32bit.
+            copiaRisoluzione(b, result);
             Graphics g = Graphics.FromImage(result);
             g.DrawImage(b, new Point(0, 0));
             g.Dispose();
@@ -124,7 +128,7 @@ namespace filter {
             // back.
             destination.Palette = palette;
             // A new bitmap has no resolution under Mono's libgdiplus, and to24bit copies it.
-            if (source.HorizontalResolution > 0 && source.VerticalResolution > 0) destination.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+            copiaRisoluzione(source, destination);
 
 
             BitmapData dstData = destination.LockBits(new Rectangle(0, 0,
@@ -389,7 +393,7 @@ namespace filter {
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
             BitmapData bmpData = bm.LockBits(rect, ImageLockMode.ReadWrite, bm.PixelFormat);
             Bitmap result = new Bitmap(bm.Width,bm.Height,bm.PixelFormat);
-            if (bm.HorizontalResolution > 0 && bm.VerticalResolution > 0) result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
+            copiaRisoluzione(bm, result);
             BitmapData resultBmpData = result.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, bm.PixelFormat);
             switch (filetername) {
                 case "dilatation":
@@ -1133,7 +1137,7 @@ namespace filter {
             byte[] values = new byte[(bmpData.Stride * bmpData.Height)];
             System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, values, 0, bmpData.Stride * bmpData.Height);
             Bitmap result = new Bitmap(bm.Width, bm.Height, bmpData.PixelFormat);
-            if (bm.HorizontalResolution > 0 && bm.VerticalResolution > 0) result.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
+            copiaRisoluzione(bm, result);
             byte[] valuesResult = new byte[0];
             BitmapData bmpData1 = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, result.PixelFormat);
             smoothMedian(bmpData, bmpData1, rect, labeblMessage);
