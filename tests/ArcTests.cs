@@ -22,7 +22,7 @@ public class ArcTests
     public void FirstStartOpensTheWindowAndLaterStartsHandTheirArgumentToIt()
     {
         string dir = ArcDir("<numerolayer>4</numerolayer>");
-        var first = Helpers.Mono(dir, "Arc.exe");
+        var first = Helpers.Mono(dir, "Arc.exe", "-port 12076");
         Form form = null;
         Thread t = null;
         try
@@ -35,6 +35,11 @@ public class ArcTests
             Assert.True(second.WaitForExit(20000));
             var list = ((MainFormgs)form).listMessaggi;
             Assert.True(Helpers.WaitFor(() => (bool)form.Invoke((System.Func<bool>)(() => list.Items.Contains("somecommand")))));
+            // the switch and its number may also come as two arguments
+            Assert.True(Helpers.Mono(dir, "Arc.exe", "othercommand", "-port", "12077").WaitForExit(20000));
+            Assert.True(Helpers.WaitFor(() => (bool)form.Invoke((System.Func<bool>)(() => list.Items.Contains("othercommand")))));
+            // the first window listens on the port it was started with
+            using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", 12076)) { }
 
             // without an argument the later start shows "application already running" and exits
             var third = Helpers.Mono(dir, "Arc.exe");

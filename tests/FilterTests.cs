@@ -146,6 +146,16 @@ public class FilterTests
         Bitmap white = filterlab.SIStrheshold(TwoAreas(), 0);
         Assert.Equal(Color.White.ToArgb(), white.GetPixel(15, 5).ToArgb());
 
+        // a 1-bit scan keeps its black and white pixels
+        var scan = new Bitmap(2, 2, PixelFormat.Format1bppIndexed);
+        var sd = scan.LockBits(new Rectangle(0, 0, 2, 2), ImageLockMode.WriteOnly, scan.PixelFormat);
+        Marshal.WriteByte(sd.Scan0, 0x40);
+        Marshal.WriteByte(sd.Scan0, sd.Stride, 0x80);
+        scan.UnlockBits(sd);
+        Bitmap bw = filterlab.SIStrheshold(scan, 128);
+        Assert.Equal(new[] { Color.Black.ToArgb(), Color.White.ToArgb(), Color.White.ToArgb(), Color.Black.ToArgb() },
+            new[] { bw.GetPixel(0, 0).ToArgb(), bw.GetPixel(1, 0).ToArgb(), bw.GetPixel(0, 1).ToArgb(), bw.GetPixel(1, 1).ToArgb() });
+
         // a flat image has no gradient, so the auto threshold is 0 and everything turns white
         Bitmap flat = filterlab.SIStrhesholdAuto(Gray8(6, 6, 30));
         Assert.Equal(Color.White.ToArgb(), flat.GetPixel(3, 3).ToArgb());
@@ -171,6 +181,21 @@ public class FilterTests
         byte[] e = Bytes8(filterlab.erosion(w));
         Assert.Equal(0, e[2 * stride + 2]);
         Assert.Equal(255, e[stride + 1]);
+        // an 8-bit result keeps the grey palette
+        Assert.Equal(Color.FromArgb(100, 100, 100).ToArgb(), filterlab.to24bit(filterlab.erosion(Gray8(4, 4, 100))).GetPixel(1, 1).ToArgb());
+
+        // 32-bit pixels, red with a blue corner (2 x 2, so a step that took them for 48-bit ones
+        // stays inside the buffer's slack)
+        var argb = new Bitmap(2, 2, PixelFormat.Format32bppArgb);
+        using (var gr = Graphics.FromImage(argb)) gr.Clear(Color.Red);
+        argb.SetPixel(0, 0, Color.Blue);
+        Bitmap dil = filterlab.dilatation(argb), ero = filterlab.erosion(argb);
+        for (int x = 0; x < 2; x++)
+            for (int y = 0; y < 2; y++)
+            {
+                Assert.Equal(Color.Magenta.ToArgb(), dil.GetPixel(x, y).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), ero.GetPixel(x, y).ToArgb());
+            }
 
         // a corner gathers 4 samples and takes the 3rd sorted one
         Bitmap m = Gray8(3, 3, 10);

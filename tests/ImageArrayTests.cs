@@ -59,6 +59,8 @@ public class ImageArrayTests
         new ImageArray(file, 0, 0, 0, 0).saveImageArrayTofile(new[] { 5, 6, 7, 0, 1, 1, 9, 0, 0, 4, 4, 4 }, 1, 2, 3, 4, 2, 2);
         var b = new ImageArray(file, 0, 0, 0, 0);
         Assert.Equal(new[] { 5, 0, 9, 4 }, b.loadImageArray());
+        // an int table has no donut settings, so the same first settings do not match
+        Assert.False(b.checkImg(new Size(2, 2), 1, 2, 3, 4, 0, 0, 0, false, Donut, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty));
         byte[] mask = b.noPixel(2, 2, 8);
         Assert.Equal(new byte[] { 0, 0, 0, 255, 0, 0 }, new[] { mask[0], mask[1], mask[2], mask[3], mask[4], mask[5] });
     }
@@ -89,6 +91,8 @@ public class ImageArrayTests
             for (int j = 0; j < 8; j++)
                 table[i, j] = new PointF(8 - i, j);
         table[4, 4] = new PointF(0, 0);
+        // an empty entry on the last row has no row below to fill from: it reads the source's (0,0)
+        table[4, 7] = new PointF(0, 0);
         var a = new ImageArray { ArrayPointf = table };
 
         byte[] dest = new byte[bytes.Length];
@@ -100,5 +104,6 @@ public class ImageArrayTests
         dest = new byte[bytes.Length];
         a.arrayImageComputation(0, 0, true, ref dest, bytes, 9, 8, 10, 8, stride, 3, 0, stride);
         Assert.Equal(new byte[] { 200, 150, 100 }, new[] { dest[4 * stride + 15], dest[4 * stride + 16], dest[4 * stride + 17] });
+        Assert.Equal(new byte[] { 0, 0, 255 }, new[] { dest[7 * stride + 15], dest[7 * stride + 16], dest[7 * stride + 17] });
     }
 }

@@ -71,6 +71,8 @@ public class OclTests
         // the native call maps w * h points
         List<PointF> r = oclper.barrellPoligono(points, false, 0, 0, Param(10, 20), points.Count, 1);
         Assert.Equal(new[] { new PointF(11, 22), new PointF(13, 24), new PointF(15, 26) }, r);
+        // binaries.dll has no polygon mapping: nothing comes back
+        Assert.Empty(oclper.barrellPoligono(points, true, 0, 0, Param(10, 20), points.Count, 1));
     }
 
     [Fact]

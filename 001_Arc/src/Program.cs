@@ -51,6 +51,24 @@ namespace Arc
             string nomeEseguibile = "Arc.exe";
             int port = 12000;
             int indiceargscript = 0;
+            // The last argument without "-port" becomes the one forwarded; "-port"
+            // arguments override the default port 12000, for this copy's window too.
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i].Contains("-port"))
+                {
+                    // An argument like "-port 12001", or "-port" then "12001", gives 12001; a
+                    // non-numeric value makes int.Parse throw and stops startup.
+                    string numeroporta = args[i].Replace("-port","").Trim();
+                    if (numeroporta.Length == 0 && i + 1 < args.Length) numeroporta = args[++i];
+                    port = int.Parse(numeroporta);
+                    continue;
+                }
+                if (!args[i].Contains("-port"))
+                {
+                    indiceargscript = i;
+                }
+            }
             if (allowconsolecommand)
             {
                 List<string> risultato = new List<string>();
@@ -69,21 +87,6 @@ namespace Arc
                 // another copy is already running.
                 if (risultato.Count>=2)
                 {
-                    // The last argument without "-port" becomes the one forwarded; "-port"
-                    // arguments only override the default port 12000.
-                    for (int i = 0; i < args.Length; i++)
-                    {
-                        if (args[i].Contains("-port"))
-                        {
-                            // An argument like "-port 12001" gives 12001; a non-numeric value
-                            // makes int.Parse throw and stops startup.
-                            port = int.Parse(args[i].Replace("-port","").Trim());
-                        }
-                        if (!args[i].Contains("-port"))
-                        {
-                            indiceargscript = i;
-                        }
-                    }
                     if (args.Length != 0)
                     {
                         sender o = new sender();

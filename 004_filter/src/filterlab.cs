@@ -70,11 +70,12 @@ namespace filter {
             // black pixel count (not used)
             int black = 0;
             // convert image to black and white
-            image = toBW8bit(image, threshold, ref black);
-            // convert to 24 bit (3 plane image)
-            image = to24bit(image);
+            Bitmap bw8 = toBW8bit(image, threshold, ref black);
+            // convert to 24 bit (3 plane image), then release the 8bpp bitmap if toBW8bit made it
+            Bitmap result = to24bit(bw8);
+            if (bw8 != image) bw8.Dispose();
 
-            return image;
+            return result;
 
         }
         /// <summary>
@@ -87,12 +88,13 @@ namespace filter {
             // black pixel count (not used)
             int black = 0;
             // convert image to black and white
-            image = toBW8bit(image, threshold, ref black);
-            // convert to 24 bit (3 plane image)
-            image = to24bit(image);
+            Bitmap bw8 = toBW8bit(image, threshold, ref black);
+            // convert to 24 bit (3 plane image), then release the 8bpp bitmap if toBW8bit made it
+            Bitmap result = to24bit(bw8);
+            if (bw8 != image) bw8.Dispose();
 
 
-            return image;
+            return result;
 
         }
         // Convert to grayscale
@@ -112,6 +114,9 @@ namespace filter {
 
             // Returns a new 8bpp indexed image with a gray-ramp palette; the source is locked only
             // to read it. Source bytes are stored blue, green, red, so src[2] is red.
+            // A 1bpp scan, or another format under 24 bits a pixel, is read from a 24bpp copy.
+            Bitmap copia24 = (Image.GetPixelFormatSize(source.PixelFormat) < 24) ? to24bit(source) : null;
+            if (copia24 != null) source = copia24;
             BitmapData sourceData = source.LockBits(new Rectangle(0, 0, source.Width, source.Height), ImageLockMode.ReadWrite, source.PixelFormat);
 
 
@@ -144,6 +149,7 @@ namespace filter {
                     case PixelFormat.Format24bppRgb:
                     case PixelFormat.Format32bppRgb:
                     case PixelFormat.Format32bppArgb:
+                    case PixelFormat.Format32bppPArgb:
                         // The 32bpp formats carry a fourth byte (alpha or unused), which is
                         // stepped over and not weighted.
                         int pixelSize = (srcFormat == PixelFormat.Format24bppRgb) ? 3 : 4;
@@ -174,10 +180,11 @@ namespace filter {
                     default:
 
                         ushort* src16 = (ushort*)sourceData.Scan0.ToPointer();
-                        ushort* dst8;
+                        byte* dst8;
 
-                        int src16Offset = src16Offset = (int)sourceData.Scan0.ToPointer();
-                        int dst8Offset = (int)dstData.Scan0.ToPointer();
+                        // Row starts are kept as pointers, which hold a 64-bit address whole.
+                        byte* src16Offset = (byte*)sourceData.Scan0.ToPointer();
+                        byte* dst8Offset = (byte*)dstData.Scan0.ToPointer();
 
                         int srcStride = sourceData.Stride;
                         int dstStride = dstData.Stride;
@@ -188,10 +195,10 @@ namespace filter {
                         // for each line
                         for (int y = 0; y < height; y++) {
                             src16 = (ushort*)(src16Offset + y * srcStride);
-                            dst8 = (ushort*)(dst8Offset + y * dstStride);
-                            // for each pixel
+                            dst8 = dst8Offset + y * dstStride;
+                            // for each pixel: the 16-bit gray value goes into the 8-bit row as its high byte
                             for (int x = 0; x < width; x++, src16 += pixelSize16, dst8++) {
-                                *dst8 = (ushort)((redRatio * src16[2]) + (greenRatio * src16[1]) + (blueRatio * src16[0]));
+                                *dst8 = (byte)(((redRatio * src16[2]) + (greenRatio * src16[1]) + (blueRatio * src16[0])) / 256);
                             }
                         }
                         break;
@@ -201,6 +208,7 @@ namespace filter {
             // cannot be locked again or drawn.
             source.UnlockBits(sourceData);
             destination.UnlockBits(dstData);
+            if (copia24 != null) copia24.Dispose();
             return destination;
         }
 
@@ -293,10 +301,11 @@ namespace filter {
             Rectangle area = new Rectangle(0, 0, source.Width, source.Height);
 
             // check if we got a 8 bpp grayscale image already
+            Bitmap grigia = null;
             if (source.PixelFormat != PixelFormat.Format8bppIndexed) {
-                // The grayscale conversion makes a local copy, so the caller's bitmap is read but
-                // not changed.
-                source = grayscale(source);
+                // The grayscale conversion makes a local copy, released at the end, so the
+                // caller's bitmap is read but not changed.
+                source = grigia = grayscale(source);
             }
 
             // lock source bitmap data
@@ -358,6 +367,7 @@ namespace filter {
                 // image.
                 int threshold = (diffSum != 0) ? (byte)(imgSum / diffSum) : (byte)0;
                 source.UnlockBits(data);
+                if (grigia != null) grigia.Dispose();
                 return threshold;
 
 
@@ -384,15 +394,20 @@ namespace filter {
         }
 
         /// <summary>
-        /// The output goes into a separate bitmap of the same size and format, so every
-        /// neighbourhood is read from unmodified source pixels. Working in place would let values
-        /// already changed on a row spread further along the scan. A name other than the two
-        /// handled returns the new bitmap with no filter applied.
+        /// The output goes into a separate bitmap of the same size and format (and palette), so
+        /// every neighbourhood is read from unmodified source pixels. Working in place would let
+        /// values already changed on a row spread further along the scan. A 32bpp image is
+        /// filtered as a 24bpp copy and gives 24bpp. A name other than the two handled returns the
+        /// new bitmap with no filter applied.
         /// </summary>
         private static Bitmap processFilter(Bitmap bm, String filetername) {
+            if (Image.GetPixelFormatSize(bm.PixelFormat) == 32) {
+                using (Bitmap copia = to24bit(bm)) return processFilter(copia, filetername);
+            }
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
             BitmapData bmpData = bm.LockBits(rect, ImageLockMode.ReadWrite, bm.PixelFormat);
             Bitmap result = new Bitmap(bm.Width,bm.Height,bm.PixelFormat);
+            if (bm.PixelFormat == PixelFormat.Format8bppIndexed) result.Palette = bm.Palette;
             copiaRisoluzione(bm, result);
             BitmapData resultBmpData = result.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, bm.PixelFormat);
             switch (filetername) {
@@ -1153,7 +1168,10 @@ namespace filter {
         /// </summary>
         public static Bitmap doSmooth(Bitmap mainBitmap, decimal UpDownSmoothValueValue, String message) {
             for (int i = 0; i < (int)UpDownSmoothValueValue; i++) {
-                mainBitmap = Smoothing(mainBitmap, message);
+                Bitmap smussata = Smoothing(mainBitmap, message);
+                // A pass's result is released once the next pass has read it; the caller's is kept.
+                if (i > 0) mainBitmap.Dispose();
+                mainBitmap = smussata;
             }
             return mainBitmap;
         }

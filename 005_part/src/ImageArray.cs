@@ -384,9 +384,9 @@ public class ImageArray
         {
             return false;
         }
-        // donutParam must hold at least 4 values, and the stored _donutParam is only created when
-        // a release >1 file was loaded; otherwise indexing it throws.
-        if(StrechtX.Equals(_StrechtX)&& StrechtY.Equals(_StrechtY)&& donutCorrection.Equals(_donutCorrection)&& donutParam[0].Equals(_donutParam[0])&& donutParam[1].Equals(_donutParam[1])&& donutParam[2].Equals(_donutParam[2])&& donutParam[3].Equals(_donutParam[3])&& tlcorner.Equals(_tlcorner) && blcorner.Equals(_blcorner) && trcorner.Equals(_trcorner) && brcorner.Equals(_brcorner) && shift.Equals(_shift))
+        // donutParam must hold at least 4 values. The stored _donutParam is only created when a
+        // release >1 file was loaded; without it the settings do not match.
+        if(StrechtX.Equals(_StrechtX)&& StrechtY.Equals(_StrechtY)&& donutCorrection.Equals(_donutCorrection)&& _donutParam != null&& donutParam[0].Equals(_donutParam[0])&& donutParam[1].Equals(_donutParam[1])&& donutParam[2].Equals(_donutParam[2])&& donutParam[3].Equals(_donutParam[3])&& tlcorner.Equals(_tlcorner) && blcorner.Equals(_blcorner) && trcorner.Equals(_trcorner) && brcorner.Equals(_brcorner) && shift.Equals(_shift))
         {
             return true;
         }
@@ -406,7 +406,7 @@ public class ImageArray
             array[i] = 0;
         }
         int num = 0;
-        for(int j = 0; j < _arrayINt.Length - 1; j++)
+        for(int j = 0; j < _arrayINt.Length; j++)
         {
             if( num < array.Length - 3)
             {
@@ -649,9 +649,8 @@ public class ImageArray
         _or = _BytesToDouble(value4);
         byte[] value5 = new byte[8];
         Array.Copy(array, 32, value5, 0, 8);
-        // vert is truncated to a whole number on this path, unlike loadImageArrayPointF2, so
-        // checkImg can report a mismatch for a fractional vert.
-        _vert = (int)_BytesToDouble(value5);
+        // vert is read whole, as in loadImageArrayPointF2, so checkImg matches a fractional vert.
+        _vert = _BytesToDouble(value5);
         byte[] value6 = new byte[8];
         Array.Copy(array, 40, value6, 0, 8);
         _width = (int)_BytesToDouble(value6);
@@ -748,9 +747,8 @@ public class ImageArray
             }
             if(num25 > 5)
             { }
-            // When all 8 neighbours are empty, num25 is 0; 0/0 yields NaN and the cast gives an
-            // unspecified byte.
-            byte b4 = (byte)((double)num24 / (double)num25);
+            // When all 8 neighbours are empty, num25 is 0 and the byte stays empty.
+            byte b4 = (num25 == 0) ? empyColor : (byte)((double)num24 / (double)num25);
             destBts[num15 + i] = b4;
         }
     }
@@ -767,9 +765,9 @@ public class ImageArray
             for(int j = ystart; j < yend; j++)
             {
                 // A (0,0) table entry means no source pixel; with the filter on, it is filled from
-                // neighbours already written. Row 0 and column 0 are excluded because the filter
-                // reads x-1 and y-1.
-                if(antiAliasingFilter && _arrayPointF[i, j].Equals(new PointF(0f, 0f))&& i > 0 && j > 0)
+                // neighbours already written. The first and last rows and columns are excluded
+                // because the filter reads x-1, y-1, x+1 and y+1.
+                if(antiAliasingFilter && _arrayPointF[i, j].Equals(new PointF(0f, 0f))&& i > 0 && j > 0&& i < destWidth - 1 && j < destHeight - 1)
                 {
                     filtro3(i, j, profpxl, ref destBts, bdDestStride, empyColor);
                     continue;

@@ -39,7 +39,8 @@ namespace ocl_sup
 
         /// <summary>
         /// Flattens the points into x,y floats, runs the native barrel mapping and reads the result
-        /// back. When binaries is true no native call is made and ondulazionesize stays null.
+        /// back. When binaries is true no native call is made, ondulazionesize stays null and the
+        /// list comes back empty.
         /// </summary>
         public unsafe static List<PointF> barrellPoligono(List<PointF> lp, bool binaries, int platformid, int deviceid, float[] param, int w, int h)
         {
@@ -77,7 +78,7 @@ namespace ocl_sup
             }
 
             List<PointF> lpretu = new List<PointF>();
-            for (int i = 0; i < lp.Count; i++)
+            for (int i = 0; ondulazionesize != null && i < lp.Count; i++)
             {
                 lpretu.Add(new PointF(ondulazionesize[2 * i], ondulazionesize[2 * i + 1]));
             }
@@ -189,6 +190,8 @@ namespace ocl_sup
             {
                 allpixelout = allpixelini;
             }
+            // The filled image is the starting scale's input.
+            allpixelini = allpixelout;
             actualwidth = initconewNewWidth;
             actualweight = initconewNewWeight;
             initconewNewWidth = actualwidth;
@@ -390,6 +393,8 @@ namespace ocl_sup
             // bm is 32bpp ARGB after to32bit, so the stride matches the buffer layout.
             Bitmap newbitmap = new Bitmap(actualwidth, actualweight, bm.PixelFormat);
             newbitmap.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
+            // bm is the converted copy, no longer needed.
+            bm.Dispose();
             BitmapData outputData = newbitmap.LockBits(new Rectangle(0, 0, newbitmap.Width, newbitmap.Height), ImageLockMode.WriteOnly, newbitmap.PixelFormat);
             Marshal.Copy(allpixelout, 0, outputData.Scan0, outputData.Stride * outputData.Height);
             newbitmap.UnlockBits(outputData);
@@ -451,6 +456,8 @@ namespace ocl_sup
 
 
             newbitmap.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
+            // bm is the converted copy, no longer needed.
+            bm.Dispose();
             BitmapData outputData = newbitmap.LockBits(new Rectangle(0, 0, newbitmap.Width, newbitmap.Height), ImageLockMode.WriteOnly, newbitmap.PixelFormat);
             Marshal.Copy(allpixelout, 0, outputData.Scan0, outputData.Stride * outputData.Height);
             newbitmap.UnlockBits(outputData);

@@ -85,33 +85,42 @@ namespace toSocketWin32
 
 
         /// <summary>
-        /// Loops until one Receive returns exactly 4 bytes; a read of fewer bytes is discarded, not
-        /// combined with the next read.
+        /// Reads until 4 bytes have come, a part after the one before; throws if the server closes
+        /// first.
         /// </summary>
         private int riceviLunghezzaRisultati()
         {
             byte[] bRes = new byte[4];
+            int offset = 0;
             while (true)
             {
-                int l = serverSocket.Receive(bRes);
-                if (l == 4)
+                int l = serverSocket.Receive(bRes, offset, 4 - offset, SocketFlags.None);
+                if (l == 0)
+                    throw new EndOfStreamException("Connection closed by the server before the result length");
+                offset += l;
+                if (offset == 4)
                     break;
             }
             return BitConverter.ToInt32(bRes, 0);
         }
 
         /// <summary>
-        /// Only the first two bytes of each 4-byte read are decoded as a UTF-16 char; reads that
-        /// are not '#' are dropped and the wait continues.
+        /// Only the first two bytes of each 4-byte word are decoded as a UTF-16 char; words that
+        /// are not '#' are dropped and the wait continues. Throws if the server closes first.
         /// </summary>
         private bool riceviConfermaRicezione()
         {
             byte[] bRes = new byte[4];
+            int offset = 0;
             while (true)
             {
-                int l = serverSocket.Receive(bRes);
-                if (l == 4)
+                int l = serverSocket.Receive(bRes, offset, 4 - offset, SocketFlags.None);
+                if (l == 0)
+                    throw new EndOfStreamException("Connection closed by the server before its confirmation");
+                offset += l;
+                if (offset == 4)
                 {
+                    offset = 0;
                     char e = BitConverter.ToChar(bRes, 0);
 
                     if (e == '#')

@@ -24,12 +24,15 @@ int getKprogram(int plataformid, int deviceid, byte *ks, int len)
     return 0;
 }
 
+/* the w x h image at the top left of a wout x hout image of the fill colour */
 int emptyBlackimage(int plataformid, int deviceid, byte *ini, byte *outi, int w, int h, int wout, int hout,
                     int fillR, int fillG, int fillB, int fillA)
 {
     for (int i = 0; i < wout * hout; i++) {
         outi[i * 4] = fillB; outi[i * 4 + 1] = fillG; outi[i * 4 + 2] = fillR; outi[i * 4 + 3] = fillA;
     }
+    for (int y = 0; y < h && y < hout; y++)
+        memcpy(outi + (long)y * wout * 4, ini + (long)y * w * 4, (size_t)(w < wout ? w : wout) * 4);
     return 0;
 }
 
@@ -128,7 +131,7 @@ int rotazionergb(int plataformid, int deviceid, byte *ini, byte *outi, float ang
                  int fillR, int fillG, int fillB, int fillA)
 {
     double a = angle * M_PI / 180.0, c = cos(a), s = sin(a);
-    emptyBlackimage(plataformid, deviceid, ini, outi, w, h, wout, hout, fillR, fillG, fillB, fillA);
+    emptyBlackimage(plataformid, deviceid, ini, outi, 0, 0, wout, hout, fillR, fillG, fillB, fillA);
     for (int y = 0; y < hout; y++)
         for (int x = 0; x < wout; x++) {
             double dx = x + 0.5 - wout / 2.0, dy = y + 0.5 - hout / 2.0;
