@@ -71,6 +71,8 @@ public class ThicknessTests : IDisposable
         Assert.Contains(Port, thicknessSensor.getListSerial());
         var s = new thicknessSensor("/dev/ttyUSB98");
         Assert.False(s.Com_connect);
+        // no port, no reading
+        Assert.Equal("", s.readValueOnPort());
         s.Close();
     }
 }

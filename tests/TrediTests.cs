@@ -56,6 +56,10 @@ public class TrediTests
     {
         Directory.CreateDirectory("C:/vect/3d");
         List<List<Contorno>> facce = tredi.createFace(Modello(), 10, 10, "pezzo", Nfi);
+        // blocks 1 and 2: block 3 has no main contour and no faces
+        Assert.Equal(2, facce.Count);
+        Assert.Equal(Contorno.tipocontorno.metal, facce[1].Last().Tipopoligono);
+        Assert.Equal(3, facce[1].Last().vertici.Length);
         List<Contorno> blocco1 = facce[0];
         Assert.Equal(new[] { Contorno.tipocontorno.uniondl, Contorno.tipocontorno.uniondl, Contorno.tipocontorno.metal },
             blocco1.Select(c => c.Tipopoligono).ToArray());

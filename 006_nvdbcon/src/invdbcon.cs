@@ -386,7 +386,10 @@ namespace nvdbcon
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             p.Start();
-            return p.Id;
+            // The handle is released at once: generateFile waits on the pid.
+            int pid = p.Id;
+            p.Dispose();
+            return pid;
         }
 
         /// <summary>

@@ -141,6 +141,8 @@ namespace thickness
                 }
                 catch { }
             };
+            // Without an open port there is no reading: "" comes back and Delta and Valuemm stay.
+            if (thickness == "") return thickness;
             // The gauge sends '.' as the decimal point, and parsing uses the current culture, so
             // the point is swapped for the local separator first.
             thickness = thickness.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
@@ -154,9 +156,9 @@ namespace thickness
         public String setZeroThicknessValue(string v)
         {
         string thickness = readValueOnPort().ToString();
-            // Stores the raw reading as the zero, so the same reading then gives a Delta of 0. The
-            // file keeps the old zero until saveparam is called.
-            this._zeroValue = float.Parse(thickness, CultureInfo.CurrentCulture.NumberFormat);
+            // Stores the raw reading as the zero, so the same reading then gives a Delta of 0; with
+            // no reading the zero stays. The file keeps the old zero until saveparam is called.
+            if (thickness != "") this._zeroValue = float.Parse(thickness, CultureInfo.CurrentCulture.NumberFormat);
             return _zeroValue.ToString();
         }
         public void saveparam(float k,float zero)

@@ -76,8 +76,10 @@ namespace trediint
 
             process.StartInfo.FileName = Application.StartupPath + "\\objcrea.exe";
             process.StartInfo.Arguments = tempx;
-            // Does not wait for objcrea.exe, so the OBJ file may not exist yet when this returns.
+            // Does not wait for objcrea.exe, so the OBJ file may not exist yet when this returns;
+            // the handle is released, the program runs on.
             process.Start();
+            process.Dispose();
 
             return;
 
@@ -98,7 +100,7 @@ namespace trediint
 
         /// <summary>
         /// Writes the same text file as gggg3d, without the y flip, and returns the linked faces
-        /// for each block.
+        /// for each block that has a main contour.
         /// </summary>
         public static List<List<Contorno>> createFace(modello tempStyle, int w, int h, string pezzonome, System.Globalization.NumberFormatInfo nfi)
         {
@@ -148,9 +150,8 @@ namespace trediint
                         subResultsub.Tipopoligono = Contorno.tipocontorno.metal;
                         subresult.Add(subResultsub);
                         createLinkbtwFaces(subresult);
+                        result.Add(subresult);
                     }
-
-                    result.Add(subresult);
                 }
             }
             sr.Close();

@@ -88,8 +88,9 @@ namespace screenSet
                 {
 
                     screenConnected = Screen.AllScreens;
-                    // A second screen ends the wait at once, without the warning.
-                    if (screenConnected.Length > 1)
+                    // A second screen, or the internal mode that keeps one by design, ends the wait
+                    // at once, without the warning.
+                    if (screenConnected.Length > 1 || dyslayMode == 1)
                     {
                         cycle = false;
                     }
@@ -115,12 +116,12 @@ namespace screenSet
         }
 
         /// <summary>
-        /// Returns true only when a process named reflexControlApp has exactly this id. With none
-        /// running it returns false.
+        /// Returns true only when a process named DisplaySwitch, the one started above, has exactly
+        /// this id. With none running it returns false.
         /// </summary>
         public static bool checkIfRun(int procesID)
         {
-            Process[] procLista = Process.GetProcessesByName("reflexControlApp");
+            Process[] procLista = Process.GetProcessesByName("DisplaySwitch");
             if (procLista.Length != 0)
             {
                 foreach (Process proc in procLista)
