@@ -396,12 +396,13 @@ namespace filter {
         /// <summary>
         /// The output goes into a separate bitmap of the same size and format (and palette), so
         /// every neighbourhood is read from unmodified source pixels. Working in place would let
-        /// values already changed on a row spread further along the scan. A 32bpp image is
-        /// filtered as a 24bpp copy and gives 24bpp. A name other than the two handled returns the
-        /// new bitmap with no filter applied.
+        /// values already changed on a row spread further along the scan. A 1bpp or 4bpp scan, or
+        /// a 32bpp image, is filtered as a 24bpp copy and gives 24bpp. A name other than the two
+        /// handled returns the new bitmap with no filter applied.
         /// </summary>
         private static Bitmap processFilter(Bitmap bm, String filetername) {
-            if (Image.GetPixelFormatSize(bm.PixelFormat) == 32) {
+            int bitPixel = Image.GetPixelFormatSize(bm.PixelFormat);
+            if (bitPixel < 8 || bitPixel == 32) {
                 using (Bitmap copia = to24bit(bm)) return processFilter(copia, filetername);
             }
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
