@@ -62,9 +62,8 @@ namespace Arc
                     string numeroporta = args[i].Replace("-port","").Trim();
                     if (numeroporta.Length == 0 && i + 1 < args.Length) numeroporta = args[++i];
                     port = int.Parse(numeroporta);
-                    continue;
                 }
-                if (!args[i].Contains("-port"))
+                else
                 {
                     indiceargscript = i;
                 }

@@ -65,17 +65,9 @@ namespace filter {
         /// </summary>
         public static Bitmap SIStrhesholdAuto(Bitmap image) {
 
-            // SI threshold
+            // SI threshold, then the same steps as with a threshold given by the caller
             int threshold = SISCalculateThreshold(image);
-            // black pixel count (not used)
-            int black = 0;
-            // convert image to black and white
-            Bitmap bw8 = toBW8bit(image, threshold, ref black);
-            // convert to 24 bit (3 plane image), then release the 8bpp bitmap if toBW8bit made it
-            Bitmap result = to24bit(bw8);
-            if (bw8 != image) bw8.Dispose();
-
-            return result;
+            return SIStrheshold(image, threshold);
 
         }
         /// <summary>

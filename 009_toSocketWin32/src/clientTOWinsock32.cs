@@ -85,23 +85,26 @@ namespace toSocketWin32
 
 
         /// <summary>
-        /// Reads until 4 bytes have come, a part after the one before; throws if the server closes
-        /// first.
+        /// Reads one 4-byte word, a part after the one before until 4 bytes have come; throws if
+        /// the server closes first.
         /// </summary>
-        private int riceviLunghezzaRisultati()
+        private byte[] riceviParola()
         {
             byte[] bRes = new byte[4];
             int offset = 0;
-            while (true)
+            while (offset < 4)
             {
                 int l = serverSocket.Receive(bRes, offset, 4 - offset, SocketFlags.None);
                 if (l == 0)
-                    throw new EndOfStreamException("Connection closed by the server before the result length");
+                    throw new EndOfStreamException("Connection closed by the server in the middle of a 4-byte word");
                 offset += l;
-                if (offset == 4)
-                    break;
             }
-            return BitConverter.ToInt32(bRes, 0);
+            return bRes;
+        }
+
+        private int riceviLunghezzaRisultati()
+        {
+            return BitConverter.ToInt32(riceviParola(), 0);
         }
 
         /// <summary>
@@ -110,22 +113,12 @@ namespace toSocketWin32
         /// </summary>
         private bool riceviConfermaRicezione()
         {
-            byte[] bRes = new byte[4];
-            int offset = 0;
             while (true)
             {
-                int l = serverSocket.Receive(bRes, offset, 4 - offset, SocketFlags.None);
-                if (l == 0)
-                    throw new EndOfStreamException("Connection closed by the server before its confirmation");
-                offset += l;
-                if (offset == 4)
-                {
-                    offset = 0;
-                    char e = BitConverter.ToChar(bRes, 0);
+                char e = BitConverter.ToChar(riceviParola(), 0);
 
-                    if (e == '#')
-                        break;
-                }
+                if (e == '#')
+                    break;
             }
             return true;
         }
