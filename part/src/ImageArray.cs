@@ -153,7 +153,7 @@ public class ImageArray
     private byte[] _DoubleToBytes(double d)
     {
         byte[] array = new byte[8];
-        BinaryWriter binaryWriter = new BinaryWriter((Stream)new MemoryStream(array));
+        BinaryWriter binaryWriter = new BinaryWriter(new MemoryStream(array));
         binaryWriter.Write(d);
         binaryWriter.Close();
         return array;
@@ -171,9 +171,9 @@ public class ImageArray
             {
                 // Each coordinate is scaled by 100 and rounded, keeping two decimal places; 12.345
                 // is stored as 1235 and reloads as 12.35.
-                int value = (int)Math.Round((double)(p[i, j].X * 100f), 0);
+                int value = (int)Math.Round(p[i, j].X * 100f, 0);
                 byte[] array2 = new byte[4];
-                BinaryWriter binaryWriter = new BinaryWriter((Stream)new MemoryStream(array2));
+                BinaryWriter binaryWriter = new BinaryWriter(new MemoryStream(array2));
                 binaryWriter.Write(value);
                 binaryWriter.Close();
                 array[num] = array2[0];
@@ -181,8 +181,8 @@ public class ImageArray
                 array[num + 2] = array2[2];
                 array[num + 3] = array2[3];
                 num += 4;
-                value = (int)Math.Round((double)(p[i, j].Y * 100f), 0);
-                binaryWriter = new BinaryWriter((Stream)new MemoryStream(array2));
+                value = (int)Math.Round(p[i, j].Y * 100f, 0);
+                binaryWriter = new BinaryWriter(new MemoryStream(array2));
                 binaryWriter.Write(value);
                 binaryWriter.Close();
                 array[num] = array2[0];
@@ -203,7 +203,7 @@ public class ImageArray
         while(num < p.Length)
         {
             byte[] array2 = new byte[4];
-            BinaryWriter binaryWriter = new BinaryWriter((Stream)new MemoryStream(array2));
+            BinaryWriter binaryWriter = new BinaryWriter(new MemoryStream(array2));
             binaryWriter.Write(p[num]);
             binaryWriter.Close();
             array[i] = array2[0];
@@ -237,9 +237,9 @@ public class ImageArray
         {
             for(int j = 0; j < height; j++)
             {
-                string text = ((int)Math.Round((double)(puntiDest[i, j].X * 100f), 0)).ToString();
+                string text = ((int)Math.Round(puntiDest[i, j].X * 100f, 0)).ToString();
                 streamWriter.WriteLine(text);
-                text = ((int)Math.Round((double)(puntiDest[i, j].Y * 100f), 0)).ToString();
+                text = ((int)Math.Round(puntiDest[i, j].Y * 100f, 0)).ToString();
                 streamWriter.WriteLine(text);
             }
         }
@@ -484,9 +484,9 @@ public class ImageArray
             while(j < _height)
             {
                 // Coordinates are stored as hundredths, so a stored 12345 becomes 123.45.
-                float x = (float)_aint[num] / 100f;
+                float x = _aint[num] / 100f;
                 num++;
-                float y = (float)_aint[num] / 100f;
+                float y = _aint[num] / 100f;
                 num++;
                 array[i, j] = new PointF(x, y);
                 j++;
@@ -672,84 +672,65 @@ public class ImageArray
     /// </summary>
     private void filtro3(int x, int y, int profpxl, ref byte[] destBts, int bdDestStride, byte empyColor)
     {
-        byte b = 0;
-        byte b2 = 0;
-        byte b3 = 0;
-        double num = (double)x + 0.5;
-        double num2 = (double)y + 0.5;
-        int num3 = (int)Math.Floor(num);
-        int num4 = (int)Math.Floor(num2);
-        int num5 = num3 + 1;
-        int num6 = num4 + 1;
-        double num7 = num - (double)num3;
-        double num8 = num2 - (double)num4;
-        double num9 = 1.0 - num7;
-        double num10 = 1.0 - num8;
-        int num11 = (int)num2 * bdDestStride + profpxl;
-        int num12 = (int)(num2 + 1.0) * bdDestStride + profpxl;
-        int num13 = (int)num * profpxl;
-        int num14 = (int)(num + 1.0) * profpxl;
         // Byte offset = row * stride + one pixel width + column * pixel width, the same extra
         // profpxl offset used in arrayImageComputation.
-        int num15 = y * bdDestStride + profpxl + x * profpxl;
-        int num16 = (y - 1) * bdDestStride + profpxl + (x - 1) * profpxl;
-        int num17 = (y - 1) * bdDestStride + profpxl + x * profpxl;
-        int num18 = (y - 1) * bdDestStride + profpxl + (x + 1) * profpxl;
-        int num19 = y * bdDestStride + profpxl + (x - 1) * profpxl;
-        int num20 = y * bdDestStride + profpxl + (x + 1) * profpxl;
-        int num21 = (y + 1) * bdDestStride + profpxl + (x - 1) * profpxl;
-        int num22 = (y + 1) * bdDestStride + profpxl + x * profpxl;
-        int num23 = (y + 1) * bdDestStride + profpxl + (x + 1) * profpxl;
+        int centro = y * bdDestStride + profpxl + x * profpxl;
+        int sopraSinistra = (y - 1) * bdDestStride + profpxl + (x - 1) * profpxl;
+        int sopra = (y - 1) * bdDestStride + profpxl + x * profpxl;
+        int sopraDestra = (y - 1) * bdDestStride + profpxl + (x + 1) * profpxl;
+        int sinistra = y * bdDestStride + profpxl + (x - 1) * profpxl;
+        int destra = y * bdDestStride + profpxl + (x + 1) * profpxl;
+        int sottoSinistra = (y + 1) * bdDestStride + profpxl + (x - 1) * profpxl;
+        int sotto = (y + 1) * bdDestStride + profpxl + x * profpxl;
+        int sottoDestra = (y + 1) * bdDestStride + profpxl + (x + 1) * profpxl;
 
         for(int i = 0; i < profpxl; i++)
         {
-            int num24 = 0;
-            int num25 = 0;
-            if(destBts[num16 + i] != empyColor)
+            int somma = 0;
+            int conta = 0;
+            if(destBts[sopraSinistra + i] != empyColor)
             {
-                num24 += destBts[num16 + i];
-                num25++;
+                somma += destBts[sopraSinistra + i];
+                conta++;
             }
-            if(destBts[num17 + i] != empyColor)
+            if(destBts[sopra + i] != empyColor)
             {
-                num24 += destBts[num17 + i];
-                num25++;
+                somma += destBts[sopra + i];
+                conta++;
             }
-            if(destBts[num18 + i] != empyColor)
+            if(destBts[sopraDestra + i] != empyColor)
             {
-                num24 += destBts[num18 + i];
-                num25++;
+                somma += destBts[sopraDestra + i];
+                conta++;
             }
-            if(destBts[num19 + i] != empyColor)
+            if(destBts[sinistra + i] != empyColor)
             {
-                num24 += destBts[num19 + i];
-                num25++;
+                somma += destBts[sinistra + i];
+                conta++;
             }
-            if(destBts[num20 + i] != empyColor)
+            if(destBts[destra + i] != empyColor)
             {
-                num24 += destBts[num20 + i];
-                num25++;
+                somma += destBts[destra + i];
+                conta++;
             }
-            if(destBts[num21 + i] != empyColor)
+            if(destBts[sottoSinistra + i] != empyColor)
             {
-                num24 += destBts[num21 + i];
-                num25++;
+                somma += destBts[sottoSinistra + i];
+                conta++;
             }
-            if(destBts[num22 + i] != empyColor)
+            if(destBts[sotto + i] != empyColor)
             {
-                num24 += destBts[num22 + i];
-                num25++;
+                somma += destBts[sotto + i];
+                conta++;
             }
-            if(destBts[num23 + i] != empyColor)
+            if(destBts[sottoDestra + i] != empyColor)
             {
-                num24 += destBts[num23 + i];
-                num25++;
+                somma += destBts[sottoDestra + i];
+                conta++;
             }
-            if(num25 > 5)
-            { }
-            // When all 8 neighbours are empty, num25 is 0 and the byte stays empty.
-            byte b4 = (num25 == 0) ? empyColor : (byte)((double)num24 / (double)num25);
-            destBts[num15 + i] = b4;
+            // When all 8 neighbours are empty, conta is 0 and the byte stays empty.
+            byte media = (conta == 0) ? empyColor : (byte)((double)somma / conta);
+            destBts[centro + i] = media;
         }
     }
 
