@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 using System.Diagnostics;
 
-using System.CodeDom;
 using System.IO;
 using System.Text;
 using System.Runtime.InteropServices;
@@ -31,7 +30,7 @@ namespace ocl_sup
         {
             Bitmap n = new Bitmap(b.Width, b.Height, PixelFormat.Format32bppArgb);
             n.SetResolution(b.HorizontalResolution, b.VerticalResolution);
-            System.Drawing.Graphics g = Graphics.FromImage(n);
+            Graphics g = Graphics.FromImage(n);
             g.DrawImage(b, new Point(0, 0));
             g.Dispose();
             return n;
@@ -49,9 +48,9 @@ namespace ocl_sup
             for (int i = 0; i < pfp.Length; i++)
             {
                 // Example: i = 5 gives b = 2 with remainder 1, so pfp[5] is lp[2].Y.
-                int b = (int)(i / 2f);
+                int b = i / 2;
                 int index = 0;
-                int index2 = Math.DivRem(i, 2, out index);
+                Math.DivRem(i, 2, out index);
                 if (index == 0)
                 {
                     pfp[i] = lp[b].X;
@@ -72,7 +71,7 @@ namespace ocl_sup
                 {
                     // calcolaAumento runs before barrellpoligono. Its return value is not read
                     // here.
-                    float* ondularesize = copyImp.calcolaAumento(platformid, deviceid, w, h, pparam);
+                    copyImp.calcolaAumento(platformid, deviceid, w, h, pparam);
                     ondulazionesize = copyImp.barrellpoligono(platformid, deviceid, pointpolys, pparam, w, h);
                 }
             }
@@ -152,36 +151,33 @@ namespace ocl_sup
             sw1.Start();
             Console.WriteLine("inizio...");
             int initconewNewWidth = bm.Width;
-            int initconewNewWeight = bm.Height;
+            int initconewNewHeight = bm.Height;
 
             int actualwidth = initconewNewWidth;
-            int actualweight = initconewNewWeight;
-            initconewNewWidth = actualwidth;
-            initconewNewWeight = actualweight;
+            int actualheight = initconewNewHeight;
 
             // Rounds the row size up to a multiple of 4 bytes. At 4 bytes per pixel this equals
             // width * 4; for example, width 101 gives 404.
             int alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-            byte[] allpixelout = new byte[alignementscanline * actualweight];
+            byte[] allpixelout = new byte[alignementscanline * actualheight];
 
             if (fillblack)
             {
 
                 {
-                    actualwidth = (int)(float)initconewNewWidth;
-                    actualweight = (int)(float)initconewNewWeight;
+                    actualwidth = initconewNewWidth;
+                    actualheight = initconewNewHeight;
                     alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-                    allpixelout = new byte[alignementscanline * actualweight];
-                    byte[] allpixelinScalebase = allpixelini;
+                    allpixelout = new byte[alignementscanline * actualheight];
 
-                    fixed (byte* inn = allpixelinScalebase, outt = allpixelout)
+                    fixed (byte* inn = allpixelini, outt = allpixelout)
                     {
                         if (binaries)
                         {
                         }
                         else
                         {
-                            copyImp.emptyBlackimage(platformid, deviceid, inn, outt, initconewNewWidth, initconewNewWeight, actualwidth, actualweight, 0, 0, 0, 0);
+                            copyImp.emptyBlackimage(platformid, deviceid, inn, outt, initconewNewWidth, initconewNewHeight, actualwidth, actualheight, 0, 0, 0, 0);
                         }
                     }
                 }
@@ -193,12 +189,10 @@ namespace ocl_sup
             // The filled image is the starting scale's input.
             allpixelini = allpixelout;
             actualwidth = initconewNewWidth;
-            actualweight = initconewNewWeight;
-            initconewNewWidth = actualwidth;
-            initconewNewWeight = actualweight;
+            actualheight = initconewNewHeight;
 
             alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-            allpixelout = new byte[alignementscanline * actualweight];
+            allpixelout = new byte[alignementscanline * actualheight];
 
 
             // Sizes are truncated. Example: 1000x800 with a scale of (0.5, 0.5) gives 500x400.
@@ -206,20 +200,19 @@ namespace ocl_sup
             {
 
                 {
-                    actualwidth = (int)((float)initconewNewWidth * startsscale.X);
-                    actualweight = (int)((float)initconewNewWeight * startsscale.Y);
+                    actualwidth = (int)(initconewNewWidth * startsscale.X);
+                    actualheight = (int)(initconewNewHeight * startsscale.Y);
                     alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-                    allpixelout = new byte[alignementscanline * actualweight];
-                    byte[] allpixelinScalebase = allpixelini;
+                    allpixelout = new byte[alignementscanline * actualheight];
 
-                    fixed (byte* inn = allpixelinScalebase, outt = allpixelout)
+                    fixed (byte* inn = allpixelini, outt = allpixelout)
                     {
                         if (binaries)
                         {
                         }
                         else
                         {
-                            copyImp.scalewh(platformid, deviceid, inn, outt, initconewNewWidth, initconewNewWeight, actualwidth, actualweight, startsscale.X, startsscale.Y, 1);
+                            copyImp.scalewh(platformid, deviceid, inn, outt, initconewNewWidth, initconewNewHeight, actualwidth, actualheight, startsscale.X, startsscale.Y, 1);
                         }
                     }
                 }
@@ -229,7 +222,7 @@ namespace ocl_sup
                 allpixelout = allpixelini;
             }
             initconewNewWidth = actualwidth;
-            initconewNewWeight = actualweight;
+            initconewNewHeight = actualheight;
             // The output of this stage becomes the next stage's input. The same hand-over follows
             // every later stage.
             allpixelini = allpixelout;
@@ -239,13 +232,13 @@ namespace ocl_sup
             {
                 if (binaries)
                 {
-                    ondulazionesize = binimp.calcolaAumento(platformid, deviceid, initconewNewWidth, initconewNewWeight, pparam);
+                    ondulazionesize = binimp.calcolaAumento(platformid, deviceid, initconewNewWidth, initconewNewHeight, pparam);
 
                 }
                 else
                 {
                     // Called for its native side effect. The returned pointer is not read.
-                    ondulazionesize = copyImp.calcolaAumento(platformid, deviceid, initconewNewWidth, initconewNewWeight, pparam);
+                    ondulazionesize = copyImp.calcolaAumento(platformid, deviceid, initconewNewWidth, initconewNewHeight, pparam);
                 }
 
             }
@@ -257,15 +250,15 @@ namespace ocl_sup
             float cy = param[28];
 
             alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-            allpixelout = new byte[alignementscanline * actualweight];
+            allpixelout = new byte[alignementscanline * actualheight];
 
             if (cx != 0 || cy != 0)
             {
 
                 actualwidth = initconewNewWidth + (int)cx * 2;
-                actualweight = initconewNewWeight + (int)cy * 2;
+                actualheight = initconewNewHeight + (int)cy * 2;
                 alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-                allpixelout = new byte[alignementscanline * actualweight];
+                allpixelout = new byte[alignementscanline * actualheight];
 
                 fixed (float* pparam = param)
                 {
@@ -273,11 +266,11 @@ namespace ocl_sup
                     {
                         if (binaries)
                         {
-                            binimp.barrellrgb(platformid, deviceid, inn, outt, pparam, initconewNewWidth, initconewNewWeight, actualwidth, actualweight);
+                            binimp.barrellrgb(platformid, deviceid, inn, outt, pparam, initconewNewWidth, initconewNewHeight, actualwidth, actualheight);
                         }
                         else
                         {
-                            copyImp.barrellrgb(platformid, deviceid, inn, outt, pparam, initconewNewWidth, initconewNewWeight, actualwidth, actualweight);
+                            copyImp.barrellrgb(platformid, deviceid, inn, outt, pparam, initconewNewWidth, initconewNewHeight, actualwidth, actualheight);
                         }
 
                     }
@@ -288,7 +281,7 @@ namespace ocl_sup
                 allpixelout = allpixelini;
             }
             initconewNewWidth = actualwidth;
-            initconewNewWeight = actualweight;
+            initconewNewHeight = actualheight;
             allpixelini = allpixelout;
 
             if (scalex != 1 || scaley != 1)
@@ -297,9 +290,9 @@ namespace ocl_sup
                 // Rounded here, unlike the truncation in the starting scale. Example: 520 * 1.5
                 // gives 780.
                 actualwidth = (int)Math.Round(initconewNewWidth * scalex, 0);
-                actualweight = (int)Math.Round(initconewNewWeight * scaley, 0);
+                actualheight = (int)Math.Round(initconewNewHeight * scaley, 0);
                 alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-                allpixelout = new byte[alignementscanline * actualweight];
+                allpixelout = new byte[alignementscanline * actualheight];
                 fixed (byte* inn = allpixelini, outt = allpixelout)
                 {
                     if (binaries)
@@ -307,7 +300,7 @@ namespace ocl_sup
                     }
                     else
                     {
-                        copyImp.scalewh(platformid, deviceid, inn, outt, initconewNewWidth, initconewNewWeight, actualwidth, actualweight, scalex, scaley, correzionex);
+                        copyImp.scalewh(platformid, deviceid, inn, outt, initconewNewWidth, initconewNewHeight, actualwidth, actualheight, scalex, scaley, correzionex);
                     }
                 }
 
@@ -317,24 +310,24 @@ namespace ocl_sup
                 allpixelout = allpixelini;
             }
             initconewNewWidth = actualwidth;
-            initconewNewWeight = actualweight;
+            initconewNewHeight = actualheight;
             allpixelini = allpixelout;
 
             if (antialia == 1)
 
             {
                 // Antialiasing keeps the size, so the current row alignment is reused.
-                allpixelout = new byte[alignementscanline * actualweight];
+                allpixelout = new byte[alignementscanline * actualheight];
                 fixed (byte* inn = allpixelini, outt = allpixelout)
                 {
                     if (binaries)
                     {
-                        binimp.antialiasing(platformid, deviceid, inn, outt, actualwidth, actualweight, actualwidth, actualweight);
+                        binimp.antialiasing(platformid, deviceid, inn, outt, actualwidth, actualheight, actualwidth, actualheight);
 
                     }
                     else
                     {
-                        copyImp.antialiasing2(platformid, deviceid, inn, outt, actualwidth, actualweight, actualwidth, actualweight);
+                        copyImp.antialiasing2(platformid, deviceid, inn, outt, actualwidth, actualheight, actualwidth, actualheight);
 
                     }
                 }
@@ -344,7 +337,7 @@ namespace ocl_sup
                 allpixelout = allpixelini;
             }
             initconewNewWidth = actualwidth;
-            initconewNewWeight = actualweight;
+            initconewNewHeight = actualheight;
             allpixelini = allpixelout;
 
             if (angle != 0)
@@ -356,29 +349,29 @@ namespace ocl_sup
                 {
                   if (binaries)
                     {
-                        float* ondulazionesizeAfterRot = binimp.calcolaAumentoDopoRotazione(platformid, deviceid, initconewNewWidth, initconewNewWeight, angle, pnewsize);
+                        binimp.calcolaAumentoDopoRotazione(platformid, deviceid, initconewNewWidth, initconewNewHeight, angle, pnewsize);
                     }
                     else
                     {
-                      float* ondulazionesizeAfterRot=  copyImp.calcolaAumentoDopoRotazione(platformid, deviceid, initconewNewWidth, initconewNewWeight, angle, pnewsize);
+                      copyImp.calcolaAumentoDopoRotazione(platformid, deviceid, initconewNewWidth, initconewNewHeight, angle, pnewsize);
                     }
                 }
                 // The float sizes are truncated toward zero.
                 actualwidth = (int)newsize[0];
-                actualweight = (int)newsize[1];
+                actualheight = (int)newsize[1];
 
                 alignementscanline = (4 * (((actualwidth) * pixelSize + 3) / 4));
-                allpixelout = new byte[alignementscanline * actualweight];
+                allpixelout = new byte[alignementscanline * actualheight];
 
                 fixed (byte* inn = allpixelini, outt = allpixelout)
                 {
                     if (binaries)
                     {
-                        binimp.rotazionergb(platformid, deviceid, inn, outt, angle, initconewNewWidth, initconewNewWeight, actualwidth, actualweight, 0,0,0,0);
+                        binimp.rotazionergb(platformid, deviceid, inn, outt, angle, initconewNewWidth, initconewNewHeight, actualwidth, actualheight, 0,0,0,0);
                     }
                     else
                     {
-                        copyImp.rotazionergb(platformid, deviceid, inn, outt, angle, initconewNewWidth, initconewNewWeight, actualwidth, actualweight, 0, 0, 0, 0);
+                        copyImp.rotazionergb(platformid, deviceid, inn, outt, angle, initconewNewWidth, initconewNewHeight, actualwidth, actualheight, 0, 0, 0, 0);
                     }
 
                 }
@@ -391,7 +384,7 @@ namespace ocl_sup
             }
 
             // bm is 32bpp ARGB after to32bit, so the stride matches the buffer layout.
-            Bitmap newbitmap = new Bitmap(actualwidth, actualweight, bm.PixelFormat);
+            Bitmap newbitmap = new Bitmap(actualwidth, actualheight, bm.PixelFormat);
             newbitmap.SetResolution(bm.HorizontalResolution, bm.VerticalResolution);
             // bm is the converted copy, no longer needed.
             bm.Dispose();
@@ -422,8 +415,6 @@ namespace ocl_sup
             bm.UnlockBits(BufferIni);
 
 
-            bool comparison = false;
-
             Stopwatch sw1 = new Stopwatch();
             sw1.Start();
             Console.WriteLine("inizio...");
@@ -435,11 +426,11 @@ namespace ocl_sup
                 {
                     if (binaries)
                     {
-                        allpixelout1=(binimp.performAlltrasformation(plataformid, deviceid, inn, pparam, bm.Width, bm.Height,angle, antialia, scale));
+                        allpixelout1=binimp.performAlltrasformation(plataformid, deviceid, inn, pparam, bm.Width, bm.Height,angle, antialia, scale);
                     }
                     else
                     {
-                        allpixelout1=( copyImp.performAlltrasformation(plataformid, deviceid, inn, pparam, bm.Width, bm.Height, angle, antialia, scale));
+                        allpixelout1=copyImp.performAlltrasformation(plataformid, deviceid, inn, pparam, bm.Width, bm.Height, angle, antialia, scale);
                     }
                 }
             }
