@@ -171,7 +171,7 @@ namespace filter {
 
                     default:
 
-                        ushort* src16 = (ushort*)sourceData.Scan0.ToPointer();
+                        ushort* src16;
                         byte* dst8;
 
                         // Row starts are kept as pointers, which hold a 64-bit address whole.
@@ -392,10 +392,10 @@ namespace filter {
         /// a 32bpp image, is filtered as a 24bpp copy and gives 24bpp. A name other than the two
         /// handled returns the new bitmap with no filter applied.
         /// </summary>
-        private static Bitmap processFilter(Bitmap bm, String filetername) {
+        private static Bitmap processFilter(Bitmap bm, String filtername) {
             int bitPixel = Image.GetPixelFormatSize(bm.PixelFormat);
             if (bitPixel < 8 || bitPixel == 32) {
-                using (Bitmap copia = to24bit(bm)) return processFilter(copia, filetername);
+                using (Bitmap copia = to24bit(bm)) return processFilter(copia, filtername);
             }
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
             BitmapData bmpData = bm.LockBits(rect, ImageLockMode.ReadWrite, bm.PixelFormat);
@@ -403,7 +403,7 @@ namespace filter {
             if (bm.PixelFormat == PixelFormat.Format8bppIndexed) result.Palette = bm.Palette;
             copiaRisoluzione(bm, result);
             BitmapData resultBmpData = result.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, bm.PixelFormat);
-            switch (filetername) {
+            switch (filtername) {
                 case "dilatation":
                     dilatation(bmpData, resultBmpData, rect);
                     break;
@@ -1136,21 +1136,18 @@ namespace filter {
         }
 
         // Smoothing
-        private static Bitmap Smoothing(Bitmap bm, String labeblMessage) {
+        private static Bitmap Smoothing(Bitmap bm, String labelMessage) {
             // Runs one median pass into a new bitmap of the same size and format. The separate
             // output keeps every window reading original pixels, and the input is unlocked
             // unchanged.
             Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
             BitmapData bmpData = bm.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, bm.PixelFormat);
-            byte[] values = new byte[(bmpData.Stride * bmpData.Height)];
-            System.Runtime.InteropServices.Marshal.Copy(bmpData.Scan0, values, 0, bmpData.Stride * bmpData.Height);
             Bitmap result = new Bitmap(bm.Width, bm.Height, bmpData.PixelFormat);
             copiaRisoluzione(bm, result);
-            byte[] valuesResult = new byte[0];
-            BitmapData bmpData1 = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, result.PixelFormat);
-            smoothMedian(bmpData, bmpData1, rect, labeblMessage);
+            BitmapData resultBmpData = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, result.PixelFormat);
+            smoothMedian(bmpData, resultBmpData, rect, labelMessage);
             bm.UnlockBits(bmpData);
-            result.UnlockBits(bmpData1);
+            result.UnlockBits(resultBmpData);
             return result;
         }
 
