@@ -51,7 +51,7 @@ namespace screen
         /// </summary>
         private PointF centroimg()
         {
-            return new PointF((float)(_desk.Width / 2), (float)(_desk.Height / 2));
+            return new PointF(_desk.Width / 2, _desk.Height / 2);
         }
         /// <summary>
         /// v is the percentage of the current size taken off width and height before recentring.
@@ -62,7 +62,7 @@ namespace screen
         {
             PointF vecchiopuntomin = new PointF(_desk.Location.X, _desk.Location.Y);
             SizeF vecchiasize = new SizeF(_desk.Width, _desk.Height);
-            float newzoom = (float)v;
+            float newzoom = v;
             _desk = new RectangleF(
                 _desk.Location.X,
                 _desk.Location.Y,
@@ -93,7 +93,6 @@ namespace screen
 
         private void screenForm_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 0) ;
             // Set on every key press, whatever the key.
             ctrlkeydown = true;
         }
