@@ -121,7 +121,6 @@ namespace thickness
         }
         public string readValueOnPort()
         {
-            byte[] data = new byte[8];
             string thickness = "";
             if (com_connect)
             {
@@ -131,9 +130,9 @@ namespace thickness
                
                 // The first three lines after the discard are dropped and the fourth is used, so a
                 // line cut off by the discard is never parsed.
-                string a = com_port.ReadLine();
-                string b = com_port.ReadLine();
-                string c = com_port.ReadLine();
+                com_port.ReadLine();
+                com_port.ReadLine();
+                com_port.ReadLine();
                 thickness = com_port.ReadLine();
                 try
                 {
@@ -155,7 +154,7 @@ namespace thickness
         }
         public String setZeroThicknessValue(string v)
         {
-        string thickness = readValueOnPort().ToString();
+        string thickness = readValueOnPort();
             // Stores the raw reading as the zero, so the same reading then gives a Delta of 0; with
             // no reading the zero stays. The file keeps the old zero until saveparam is called.
             if (thickness != "") this._zeroValue = float.Parse(thickness, CultureInfo.CurrentCulture.NumberFormat);
@@ -184,8 +183,7 @@ namespace thickness
 
         public static string[] getListSerial()
         {
-            string[] com_port_list = System.IO.Ports.SerialPort.GetPortNames();
-            return com_port_list;
+            return System.IO.Ports.SerialPort.GetPortNames();
         }
     }
 }
