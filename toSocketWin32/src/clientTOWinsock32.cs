@@ -40,8 +40,6 @@ namespace toSocketWin32
         /// </summary>
         public clientTOWinsock32(string address, int port)
         {
-            serverSocket = null;
-            localAddress = IPAddress.Any;
             sockType = SocketType.Stream;
             sockProtocol = ProtocolType.Tcp;
 
@@ -173,8 +171,7 @@ namespace toSocketWin32
             int l = riceviLunghezzaRisultati();
             w = BitConverter.GetBytes(-35);
             serverSocket.Send(w);
-            byte[] res = new byte[0];
-            res = ricevirisultati(l);
+            ricevirisultati(l);
 
         }
 
@@ -219,8 +216,7 @@ namespace toSocketWin32
             int l = riceviLunghezzaRisultati();
             bLengh = BitConverter.GetBytes(-5);
             serverSocket.Send(bLengh);
-            byte[] res=new byte [0];
-            res= ricevirisultati(l);
+            byte[] res= ricevirisultati(l);
             // A result of 4 bytes or fewer holds no records and gives an empty list.
             if(res.Length<=4)
             {
@@ -239,7 +235,6 @@ namespace toSocketWin32
         private List<int[]> convertiRisultati(byte[] res,int lenght)
         {
             List<int[]> iRes = new List<int[]>();
-            int mTop = toInt(res, 1, 4);
             for (int i = 1; i <= (lenght - 7); i += 7)
             {
                 int ik = i*4;
