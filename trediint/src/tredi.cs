@@ -41,7 +41,6 @@ namespace trediint
                     PointF tr = temp.getMinxyPol(true);
                     temp.trasla(new PointF(-tr.X, -tr.Y), false);
                 }
-                PointF minpolmerge = temp.getMinxyPol(true);
                 int[] idblocks = temp.getListIdBlock();
                 foreach (int iblok in idblocks)
                 {
@@ -80,9 +79,6 @@ namespace trediint
             // the handle is released, the program runs on.
             process.Start();
             process.Dispose();
-
-            return;
-
         }
 
         /// <summary>
@@ -125,7 +121,6 @@ namespace trediint
                     PointF tr = temp.getMinxyPol(true);
                     temp.trasla(new PointF(-tr.X, -tr.Y), false);
                 }
-                PointF minpolmerge = temp.getMinxyPol(true);
                 int[] idblocks = temp.getListIdBlock();
                 foreach (int iblok in idblocks)
                 {
