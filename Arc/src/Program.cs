@@ -6,7 +6,6 @@ using toJustCut;
 using System.IO;
 using System.Windows.Forms;
 using AlveRa_Vect;
-using Arc;
 
 
 namespace Arc
@@ -112,12 +111,12 @@ namespace Arc
             /* fine controllo che non sia già in esecuzione un altro processo */
 
             string fileparametri = "arc.param";
-            fileparametri = param.fileparametrigestione(global::Arc.TipoUtente.singlefilegestionale, fileparametri);
+            fileparametri = param.fileparametrigestione(TipoUtente.singlefilegestionale, fileparametri);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            Application.Run(new MainFormgs(global::Arc.TipoUtente.singlefilegestionale, fileparametri, port, debugmode));
+            Application.Run(new MainFormgs(TipoUtente.singlefilegestionale, fileparametri, port, debugmode));
 
         }
 

@@ -116,10 +116,9 @@ namespace nvdbcon
 
         private List<string> aggiornalistamodelli(string filterdb)
         {
-            int num = 1;
             var query = "SELECT   mods.nombre from mods where mods.nombre like @filtro";
             var lst = new List<string>();
-            lst.AddRange(executeCommand(query, num,
+            lst.AddRange(executeCommand(query, 1,
                 new[] { new SqlParameter("@filtro", filterdb.Replace("*", "%")) }));
             var b = new List<string>();
             foreach (var l in lst)
