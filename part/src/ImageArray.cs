@@ -252,80 +252,80 @@ public class ImageArray
     /// </summary>
     public void saveImageArrayTofile2(PointF[,] puntiDest, double k1, double k2, double or, double vert, int width, int height, double angleRot, double StrechtX, double StrechtY, bool donutCorrection, double[] donutParam, PointF tlcorner, PointF blcorner, PointF trcorner, PointF brcorner, PointF shift)
     {
-        double value = 1.1;
-        byte[] bytes = _DoubleToBytes(value);
-        byte[] bytes2 = _DoubleToBytes(k1);
-        byte[] bytes3 = _DoubleToBytes(k2);
-        byte[] bytes4 = _DoubleToBytes(or);
-        byte[] bytes5 = _DoubleToBytes(vert);
-        byte[] bytes6 = _DoubleToBytes(width);
-        byte[] bytes7 = _DoubleToBytes(height);
-        byte[] bytes8 = _DoubleToBytes(angleRot);
-        byte[] bytes9 = _DoubleToBytes(StrechtX);
-        byte[] bytes10 = _DoubleToBytes(StrechtY);
+        double release = 1.1;
+        byte[] bytesRelease = _DoubleToBytes(release);
+        byte[] bytesK1 = _DoubleToBytes(k1);
+        byte[] bytesK2 = _DoubleToBytes(k2);
+        byte[] bytesOr = _DoubleToBytes(or);
+        byte[] bytesVert = _DoubleToBytes(vert);
+        byte[] bytesWidth = _DoubleToBytes(width);
+        byte[] bytesHeight = _DoubleToBytes(height);
+        byte[] bytesAngle = _DoubleToBytes(angleRot);
+        byte[] bytesStrechtX = _DoubleToBytes(StrechtX);
+        byte[] bytesStrechtY = _DoubleToBytes(StrechtY);
         // The flag is stored as the double 1 or 0; the loader treats only an exact 1 as true.
-        byte[] bytes11 = _DoubleToBytes(donutCorrection ? 1 : 0);
-        byte[] bytes12 = _DoubleToBytes(donutParam[0]);
-        byte[] bytes13 = _DoubleToBytes(donutParam[1]);
-        byte[] bytes14 = _DoubleToBytes(donutParam[2]);
-        byte[] bytes15 = _DoubleToBytes(donutParam[3]);
-        byte[] bytes16 = _DoubleToBytes(tlcorner.X);
-        byte[] bytes17 = _DoubleToBytes(tlcorner.Y);
-        byte[] bytes18 = _DoubleToBytes(blcorner.X);
-        byte[] bytes19 = _DoubleToBytes(blcorner.Y);
-        byte[] bytes20 = _DoubleToBytes(trcorner.X);
-        byte[] bytes21 = _DoubleToBytes(trcorner.Y);
-        byte[] bytes22 = _DoubleToBytes(brcorner.X);
-        byte[] bytes23 = _DoubleToBytes(brcorner.Y);
-        byte[] bytes24 = _DoubleToBytes(shift.X);
-        byte[] bytes25 = _DoubleToBytes(shift.Y);
+        byte[] bytesDonutCorrection = _DoubleToBytes(donutCorrection ? 1 : 0);
+        byte[] bytesDonutParam0 = _DoubleToBytes(donutParam[0]);
+        byte[] bytesDonutParam1 = _DoubleToBytes(donutParam[1]);
+        byte[] bytesDonutParam2 = _DoubleToBytes(donutParam[2]);
+        byte[] bytesDonutParam3 = _DoubleToBytes(donutParam[3]);
+        byte[] bytesTlcornerX = _DoubleToBytes(tlcorner.X);
+        byte[] bytesTlcornerY = _DoubleToBytes(tlcorner.Y);
+        byte[] bytesBlcornerX = _DoubleToBytes(blcorner.X);
+        byte[] bytesBlcornerY = _DoubleToBytes(blcorner.Y);
+        byte[] bytesTrcornerX = _DoubleToBytes(trcorner.X);
+        byte[] bytesTrcornerY = _DoubleToBytes(trcorner.Y);
+        byte[] bytesBrcornerX = _DoubleToBytes(brcorner.X);
+        byte[] bytesBrcornerY = _DoubleToBytes(brcorner.Y);
+        byte[] bytesShiftX = _DoubleToBytes(shift.X);
+        byte[] bytesShiftY = _DoubleToBytes(shift.Y);
         FileStream fileStream = new FileStream(_fileimage, FileMode.Create, FileAccess.Write);
         byte[] array = _getBytes(puntiDest, width, height);
         // The 200-byte header holds exactly the 25 doubles copied below; adding a setting means
         // growing this size and the reader's 200 together.
         byte[] array2 = new byte[200 + array.Length];
-        Array.Copy(bytes, 0, array2, 0, 8);
-        Array.Copy(bytes2, 0, array2, 8, 8);
-        Array.Copy(bytes3, 0, array2, 16, 8);
-        Array.Copy(bytes4, 0, array2, 24, 8);
-        Array.Copy(bytes5, 0, array2, 32, 8);
-        Array.Copy(bytes6, 0, array2, 40, 8);
-        Array.Copy(bytes7, 0, array2, 48, 8);
-        Array.Copy(bytes8, 0, array2, 56, 8);
+        Array.Copy(bytesRelease, 0, array2, 0, 8);
+        Array.Copy(bytesK1, 0, array2, 8, 8);
+        Array.Copy(bytesK2, 0, array2, 16, 8);
+        Array.Copy(bytesOr, 0, array2, 24, 8);
+        Array.Copy(bytesVert, 0, array2, 32, 8);
+        Array.Copy(bytesWidth, 0, array2, 40, 8);
+        Array.Copy(bytesHeight, 0, array2, 48, 8);
+        Array.Copy(bytesAngle, 0, array2, 56, 8);
         int num = 64;
-        Array.Copy(bytes9, 0, array2, num, 8);
+        Array.Copy(bytesStrechtX, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes10, 0, array2, num, 8);
+        Array.Copy(bytesStrechtY, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes11, 0, array2, num, 8);
+        Array.Copy(bytesDonutCorrection, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes12, 0, array2, num, 8);
+        Array.Copy(bytesDonutParam0, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes13, 0, array2, num, 8);
+        Array.Copy(bytesDonutParam1, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes14, 0, array2, num, 8);
+        Array.Copy(bytesDonutParam2, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes15, 0, array2, num, 8);
+        Array.Copy(bytesDonutParam3, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes16, 0, array2, num, 8);
+        Array.Copy(bytesTlcornerX, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes17, 0, array2, num, 8);
+        Array.Copy(bytesTlcornerY, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes18, 0, array2, num, 8);
+        Array.Copy(bytesBlcornerX, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes19, 0, array2, num, 8);
+        Array.Copy(bytesBlcornerY, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes20, 0, array2, num, 8);
+        Array.Copy(bytesTrcornerX, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes21, 0, array2, num, 8);
+        Array.Copy(bytesTrcornerY, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes22, 0, array2, num, 8);
+        Array.Copy(bytesBrcornerX, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes23, 0, array2, num, 8);
+        Array.Copy(bytesBrcornerY, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes24, 0, array2, num, 8);
+        Array.Copy(bytesShiftX, 0, array2, num, 8);
         num += 8;
-        Array.Copy(bytes25, 0, array2, num, 8);
+        Array.Copy(bytesShiftY, 0, array2, num, 8);
         num += 8;
         Array.Copy(array, 0, array2, num, array.Length);
         fileStream.Write(array2, 0, array2.Length);
@@ -338,35 +338,35 @@ public class ImageArray
     /// </summary>
     public void saveImageArrayTofile(int[] indici, double k1, double k2, double or, double vert, double width, double height)
     {
-        double num = 1.0;
+        double release = 1.0;
         int[] array = new int[indici.Length / 3];
-        int num2 = 0;
+        int indice = 0;
         // The bound i < Length - 2 stops partial triples at the end from being read.
         for(int i = 0; i < indici.Length - 2; i += 3)
         {
-            array[num2] = indici[i];
-            num2++;
+            array[indice] = indici[i];
+            indice++;
         }
         indici = array;
-        byte[] bytes = _DoubleToBytes(num);
-        byte[] bytes2 = _DoubleToBytes(k1);
-        byte[] bytes3 = _DoubleToBytes(k2);
-        byte[] bytes4 = _DoubleToBytes(or);
-        byte[] bytes5 = _DoubleToBytes(vert);
+        byte[] bytesRelease = _DoubleToBytes(release);
+        byte[] bytesK1 = _DoubleToBytes(k1);
+        byte[] bytesK2 = _DoubleToBytes(k2);
+        byte[] bytesOr = _DoubleToBytes(or);
+        byte[] bytesVert = _DoubleToBytes(vert);
         // Width and height are stored as doubles here, matching loadImageArray, which casts them
         // back to int.
-        byte[] bytes6 = _DoubleToBytes(width);
-        byte[] bytes7 = _DoubleToBytes(height);
+        byte[] bytesWidth = _DoubleToBytes(width);
+        byte[] bytesHeight = _DoubleToBytes(height);
         FileStream fileStream = new FileStream(_fileimage, FileMode.Create, FileAccess.Write);
         byte[] array2 = _getBytes(indici);
         byte[] array3 = new byte[56 + array2.Length];
-        Array.Copy(bytes, 0, array3, 0, 8);
-        Array.Copy(bytes2, 0, array3, 8, 8);
-        Array.Copy(bytes3, 0, array3, 16, 8);
-        Array.Copy(bytes4, 0, array3, 24, 8);
-        Array.Copy(bytes5, 0, array3, 32, 8);
-        Array.Copy(bytes6, 0, array3, 40, 8);
-        Array.Copy(bytes7, 0, array3, 48, 8);
+        Array.Copy(bytesRelease, 0, array3, 0, 8);
+        Array.Copy(bytesK1, 0, array3, 8, 8);
+        Array.Copy(bytesK2, 0, array3, 16, 8);
+        Array.Copy(bytesOr, 0, array3, 24, 8);
+        Array.Copy(bytesVert, 0, array3, 32, 8);
+        Array.Copy(bytesWidth, 0, array3, 40, 8);
+        Array.Copy(bytesHeight, 0, array3, 48, 8);
         Array.Copy(array2, 0, array3, 56, array2.Length);
         fileStream.Write(array3, 0, array3.Length);
         fileStream.Close();
@@ -400,7 +400,6 @@ public class ImageArray
     public byte[] noPixel(int width, int height, int stride)
     {
         byte[] array = new byte[stride * height];
-        byte[] array2 = new byte[stride * height];
         for(int i = 0; i < array.Length - 1; i++)
         {
             array[i] = 0;
@@ -508,38 +507,36 @@ public class ImageArray
         fs = new FileStream(_fileimage, FileMode.Open);
         byte[] array = new byte[fs.Length];
         fs.Read(array, 0, array.Length);
-        byte[] value = new byte[8];
-        Array.Copy(array, 0, value, 0, 8);
-        _release = _BytesToDouble(value);
-        byte[] value2 = new byte[8];
+        byte[] bytesRelease = new byte[8];
+        Array.Copy(array, 0, bytesRelease, 0, 8);
+        _release = _BytesToDouble(bytesRelease);
+        byte[] bytesK1 = new byte[8];
         // Offset 56 of a version-1.1 file holds the rotation angle; offsets 64 to 199 hold the
         // stretch, donut and corner settings, 17 doubles of 8 bytes each, which brings the header
         // to 200 bytes.
-        Array.Copy(array, 8, value2, 0, 8);
-        _k1 = _BytesToDouble(value2);
-        byte[] value3 = new byte[8];
-        Array.Copy(array, 16, value3, 0, 8);
-        _k2 = _BytesToDouble(value3);
-        byte[] value4 = new byte[8];
-        Array.Copy(array, 24, value4, 0, 8);
-        _or = _BytesToDouble(value4);
-        byte[] value5 = new byte[8];
-        Array.Copy(array, 32, value5, 0, 8);
-        _vert = _BytesToDouble(value5);
-        byte[] value6 = new byte[8];
-        Array.Copy(array, 40, value6, 0, 8);
-        _width = (int)_BytesToDouble(value6);
-        byte[] value7 = new byte[8];
-        Array.Copy(array, 48, value7, 0, 8);
-        _height = (int)_BytesToDouble(value7);
-        byte[] value8 = new byte[8];
-        // The angle bytes are copied into value7 and decoded from value7, so the height must
-        // already be decoded from value7 before this copy overwrites it.
-        Array.Copy(array, 56, value7, 0, 8);
-        _angle = _BytesToDouble(value7);
+        Array.Copy(array, 8, bytesK1, 0, 8);
+        _k1 = _BytesToDouble(bytesK1);
+        byte[] bytesK2 = new byte[8];
+        Array.Copy(array, 16, bytesK2, 0, 8);
+        _k2 = _BytesToDouble(bytesK2);
+        byte[] bytesOr = new byte[8];
+        Array.Copy(array, 24, bytesOr, 0, 8);
+        _or = _BytesToDouble(bytesOr);
+        byte[] bytesVert = new byte[8];
+        Array.Copy(array, 32, bytesVert, 0, 8);
+        _vert = _BytesToDouble(bytesVert);
+        byte[] bytesWidth = new byte[8];
+        Array.Copy(array, 40, bytesWidth, 0, 8);
+        _width = (int)_BytesToDouble(bytesWidth);
+        byte[] bytesHeight = new byte[8];
+        Array.Copy(array, 48, bytesHeight, 0, 8);
+        _height = (int)_BytesToDouble(bytesHeight);
+        byte[] bytesAngle = new byte[8];
+        Array.Copy(array, 56, bytesAngle, 0, 8);
+        _angle = _BytesToDouble(bytesAngle);
         int num = 64;
         byte[] array2 = new byte[array.Length - 64];
-        // A release value above 1 marks the 200-byte header written by saveImageArrayTofile2;
+        // A release bytesRelease above 1 marks the 200-byte header written by saveImageArrayTofile2;
         // release 1.0 files have the point data right after byte 64.
         if(_release > 1)
         {
@@ -635,28 +632,28 @@ public class ImageArray
         FileStream fileStream = new FileStream(_fileimage, FileMode.Open);
         byte[] array = new byte[fileStream.Length];
         fileStream.Read(array, 0, array.Length);
-        byte[] value = new byte[8];
-        Array.Copy(array, 0, value, 0, 8);
-        _release = _BytesToDouble(value);
-        byte[] value2 = new byte[8];
-        Array.Copy(array, 8, value2, 0, 8);
-        _k1 = _BytesToDouble(value2);
-        byte[] value3 = new byte[8];
-        Array.Copy(array, 16, value3, 0, 8);
-        _k2 = _BytesToDouble(value3);
-        byte[] value4 = new byte[8];
-        Array.Copy(array, 24, value4, 0, 8);
-        _or = _BytesToDouble(value4);
-        byte[] value5 = new byte[8];
-        Array.Copy(array, 32, value5, 0, 8);
+        byte[] bytesRelease = new byte[8];
+        Array.Copy(array, 0, bytesRelease, 0, 8);
+        _release = _BytesToDouble(bytesRelease);
+        byte[] bytesK1 = new byte[8];
+        Array.Copy(array, 8, bytesK1, 0, 8);
+        _k1 = _BytesToDouble(bytesK1);
+        byte[] bytesK2 = new byte[8];
+        Array.Copy(array, 16, bytesK2, 0, 8);
+        _k2 = _BytesToDouble(bytesK2);
+        byte[] bytesOr = new byte[8];
+        Array.Copy(array, 24, bytesOr, 0, 8);
+        _or = _BytesToDouble(bytesOr);
+        byte[] bytesVert = new byte[8];
+        Array.Copy(array, 32, bytesVert, 0, 8);
         // vert is read whole, as in loadImageArrayPointF2, so checkImg matches a fractional vert.
-        _vert = _BytesToDouble(value5);
-        byte[] value6 = new byte[8];
-        Array.Copy(array, 40, value6, 0, 8);
-        _width = (int)_BytesToDouble(value6);
-        byte[] value7 = new byte[8];
-        Array.Copy(array, 48, value7, 0, 8);
-        _height = (int)_BytesToDouble(value7);
+        _vert = _BytesToDouble(bytesVert);
+        byte[] bytesWidth = new byte[8];
+        Array.Copy(array, 40, bytesWidth, 0, 8);
+        _width = (int)_BytesToDouble(bytesWidth);
+        byte[] bytesHeight = new byte[8];
+        Array.Copy(array, 48, bytesHeight, 0, 8);
+        _height = (int)_BytesToDouble(bytesHeight);
         // Everything after the 56-byte header is read as ints, one per pixel, as written by the
         // int overload of saveImageArrayTofile.
         byte[] array2 = new byte[array.Length - 56];
