@@ -1180,8 +1180,8 @@ namespace filter {
             foreach (string filter in sequence) {
 
                 // A step with no '|' gives a single element, so its defaults apply.
-                string[] filter2 = filter.Split('|');
-                switch (filter2[0]) {
+                string[] parti = filter.Split('|');
+                switch (parti[0]) {
                     case "bwauto":
                         mainBitmap = SIStrhesholdAuto(mainBitmap);
                         break;
@@ -1189,8 +1189,8 @@ namespace filter {
                         // 125 is used when no value is given; it is compared against 8-bit gray
                         // levels 0..255.
                         int threshold = 125;
-                        if (filter2.Length > 1) {
-                            threshold = int.Parse(filter2[1]);
+                        if (parti.Length > 1) {
+                            threshold = int.Parse(parti[1]);
                         }
                         mainBitmap = SIStrheshold(mainBitmap, threshold);
                         break;
@@ -1201,16 +1201,16 @@ namespace filter {
                         mainBitmap = dilatation(mainBitmap);
                         break;
                     case "smooth":
-                        // The smooth step has no default: without a count, filter2[1] throws
+                        // The smooth step has no default: without a count, parti[1] throws
                         // IndexOutOfRangeException.
-                        mainBitmap = doSmooth(mainBitmap, decimal.Parse(filter2[1]), null);
+                        mainBitmap = doSmooth(mainBitmap, decimal.Parse(parti[1]), null);
                         break;
                     case "contrast":
                         double value = 125;
-                        if (filter2.Length > 1) {
+                        if (parti.Length > 1) {
                             // Both "." and "," become the "." of nfi, so "1,5" and "1.5" both give
                             // 1.5.
-                            value = double.Parse(filter2[1].Replace(".", nfi.NumberDecimalSeparator).Replace(",", nfi.NumberDecimalSeparator), nfi);
+                            value = double.Parse(parti[1].Replace(".", nfi.NumberDecimalSeparator).Replace(",", nfi.NumberDecimalSeparator), nfi);
                         }
                         // The value is passed as the gamma factor, which createTable clamps to
                         // 0.1..5, so the default 125 acts as 5. A 24bpp bitmap is changed in
@@ -1220,12 +1220,12 @@ namespace filter {
                     case "cluster":
                         // The defaults are k = 2 and sigma = 0.05 when the arguments are missing.
                         decimal clusterK = 2;
-                        if (filter2.Length > 1) {
-                            clusterK = decimal.Parse(filter2[1]);
+                        if (parti.Length > 1) {
+                            clusterK = decimal.Parse(parti[1]);
                         }
                         decimal clusterSigma = 5E-2M;
-                        if (filter2.Length > 2) {
-                            clusterSigma = decimal.Parse(filter2[2]);
+                        if (parti.Length > 2) {
+                            clusterSigma = decimal.Parse(parti[2]);
                         }
                         mainBitmap = kmInt.imageModification.doClusteringKmeans(mainBitmap, clusterK, clusterSigma);
                         // The flag is set only after doClusteringKmeans returns, so a step that
