@@ -457,9 +457,13 @@ namespace nvdbcon
                     // Under Mono the name of a process just started is at times its full path, and at
                     // times the runtime's name (/usr/bin/mono-sgen) until its own program is loaded:
                     // only its file name is compared.
-                    if (p.Id == pid && (System.IO.Path.GetFileName(p.ProcessName).Equals(processName) || System.IO.Path.GetFileName(p.ProcessName).StartsWith("mono")))
+                    if (p.Id == pid)
                     {
-                        return true;
+                        string nome = System.IO.Path.GetFileName(p.ProcessName);
+                        if (nome.Equals(processName) || nome.StartsWith("mono"))
+                        {
+                            return true;
+                        }
                     }
                 }
                 catch (InvalidOperationException)
