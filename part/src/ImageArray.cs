@@ -753,15 +753,15 @@ public class ImageArray
                 PointF pointF = new PointF(_arrayPointF[i, j].X, _arrayPointF[i, j].Y);
                 // Source coordinates are truncated, not rounded; (10.9, 4.2) reads source pixel
                 // (10, 4).
-                int num = (int)pointF.Y * bdSourceStride + profpxl + (int)pointF.X * profpxl;
-                int num2 = j * bdDestStride + profpxl + i * profpxl;
-                // Only the first byte of each pixel is checked against the bounds, so num2 + 2 and
-                // num + 2 rely on each row ending with at least two bytes of slack.
-                if(num2 > 0 && num2 < destBts.Length&& num > 0 && num < sourceBytes.Length)
+                int sorgente = (int)pointF.Y * bdSourceStride + profpxl + (int)pointF.X * profpxl;
+                int destinazione = j * bdDestStride + profpxl + i * profpxl;
+                // Only the first byte of each pixel is checked against the bounds, so destinazione + 2 and
+                // sorgente + 2 rely on each row ending with at least two bytes of slack.
+                if(destinazione > 0 && destinazione < destBts.Length&& sorgente > 0 && sorgente < sourceBytes.Length)
                 {
-                    destBts[num2] = sourceBytes[num];
-                    destBts[num2 + 1] = sourceBytes[num + 1];
-                    destBts[num2 + 2] = sourceBytes[num + 2];
+                    destBts[destinazione] = sourceBytes[sorgente];
+                    destBts[destinazione + 1] = sourceBytes[sorgente + 1];
+                    destBts[destinazione + 2] = sourceBytes[sorgente + 2];
                 }
             }
         }
